@@ -512,7 +512,7 @@ namespace branoRo.PropertyAgent.ModuleFriendlyUrlProvider
             internal string CleanNameForUrl(string title, FriendlyUrlOptions options)
             {
                 bool alwaysReplace = false;
-                return base.CleanNameForUrl(title, options, ref alwaysReplace);
+                return base.CleanNameForUrl(title, options, out alwaysReplace);
             }
 
             internal int NoDnnPagePathTabId 

@@ -1,0 +1,169 @@
+// Stand-in for the DotNetNuke host: modules, their settings and the base class of their controls,
+// read from the Modules, DesktopModules and ModuleSettings tables.
+namespace DotNetNuke.Entities.Modules
+{
+    using System;
+    using System.Collections;
+    using System.Data;
+    using System.IO;
+    using System.Web;
+    using DotNetNuke.Common;
+    using DotNetNuke.Data;
+    using DotNetNuke.Entities.Portals;
+    using DotNetNuke.Entities.Users;
+
+    [Serializable]
+    public class ModuleInfo
+    {
+        public int ModuleID { get; set; }
+        public int TabID { get; set; }
+        public int PortalID { get; set; }
+        public int DesktopModuleID { get; set; }
+        public string ModuleTitle { get; set; }
+    }
+
+    [Serializable]
+    public class DesktopModuleInfo
+    {
+        public int DesktopModuleID { get; set; }
+        public string FolderName { get; set; }
+        public string FriendlyName { get; set; }
+    }
+
+    public class ModuleController
+    {
+        public ModuleInfo GetModule(int moduleId, int tabId)
+        {
+            using (IDataReader reader = DataProvider.Instance().ExecuteSql("SELECT * FROM Modules WHERE ModuleID = @ModuleID AND TabID = @TabID", "@ModuleID", moduleId, "@TabID", tabId))
+            {
+                if (!reader.Read())
+                {
+                    return null;
+                }
+                ModuleInfo module = new ModuleInfo();
+                module.ModuleID = Convert.ToInt32(reader["ModuleID"]);
+                module.TabID = Convert.ToInt32(reader["TabID"]);
+                module.PortalID = Convert.ToInt32(reader["PortalID"]);
+                module.DesktopModuleID = Convert.ToInt32(reader["DesktopModuleID"]);
+                module.ModuleTitle = Convert.ToString(reader["ModuleTitle"]);
+                return module;
+            }
+        }
+
+        public Hashtable GetModuleSettings(int moduleId)
+        {
+            Hashtable settings = new Hashtable();
+            using (IDataReader reader = DataProvider.Instance().ExecuteSql("SELECT SettingName, SettingValue FROM ModuleSettings WHERE ModuleID = @ModuleID", "@ModuleID", moduleId))
+            {
+                while (reader.Read())
+                {
+                    settings[reader.GetString(0)] = reader.IsDBNull(1) ? null : reader.GetString(1);
+                }
+            }
+            return settings;
+        }
+    }
+
+    public class DesktopModuleController
+    {
+        public DesktopModuleInfo GetDesktopModule(int desktopModuleId)
+        {
+            using (IDataReader reader = DataProvider.Instance().ExecuteSql("SELECT * FROM DesktopModules WHERE DesktopModuleID = @DesktopModuleID", "@DesktopModuleID", desktopModuleId))
+            {
+                if (!reader.Read())
+                {
+                    return null;
+                }
+                DesktopModuleInfo desktopModule = new DesktopModuleInfo();
+                desktopModule.DesktopModuleID = Convert.ToInt32(reader["DesktopModuleID"]);
+                desktopModule.FolderName = Convert.ToString(reader["FolderName"]);
+                desktopModule.FriendlyName = Convert.ToString(reader["FriendlyName"]);
+                return desktopModule;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Base of a module's controls: the page (Default.aspx) sets the module it shows; the portal,
+    /// page, user and resource file follow from it as DNN sets them.
+    /// </summary>
+    public class PortalModuleBase : System.Web.UI.UserControl
+    {
+        private string _localResourceFile;
+        private Hashtable _settings;
+
+        public ModuleInfo ModuleConfiguration { get; set; }
+
+        public int ModuleId
+        {
+            get { return ModuleConfiguration == null ? -1 : ModuleConfiguration.ModuleID; }
+        }
+
+        public int TabId
+        {
+            get { return ModuleConfiguration == null ? -1 : ModuleConfiguration.TabID; }
+        }
+
+        public int PortalId
+        {
+            get { return ModuleConfiguration == null ? PortalSettings.PortalId : ModuleConfiguration.PortalID; }
+        }
+
+        public PortalSettings PortalSettings
+        {
+            get { return PortalController.GetCurrentPortalSettings(); }
+        }
+
+        public PortalAliasInfo PortalAlias
+        {
+            get { return PortalSettings.PortalAlias; }
+        }
+
+        public UserInfo UserInfo
+        {
+            get { return UserController.GetCurrentUserInfo(); }
+        }
+
+        public int UserId
+        {
+            get { return UserInfo.UserID; }
+        }
+
+        /// <summary>
+        /// The folder of the control, as an application-relative url ending in "/".
+        /// </summary>
+        public string ModulePath
+        {
+            get { return TemplateSourceDirectory + "/"; }
+        }
+
+        /// <summary>
+        /// "{control folder}/App_LocalResources/{control file name}", as DNN names it.
+        /// </summary>
+        public string LocalResourceFile
+        {
+            get { return _localResourceFile ?? (TemplateSourceDirectory + "/App_LocalResources/" + Path.GetFileName(AppRelativeVirtualPath)); }
+            set { _localResourceFile = value; }
+        }
+
+        public Hashtable Settings
+        {
+            get
+            {
+                if (_settings == null)
+                {
+                    _settings = new ModuleController().GetModuleSettings(ModuleId);
+                }
+                return _settings;
+            }
+        }
+
+        /// <summary>
+        /// The url of one of this module's controls, by its key.
+        /// </summary>
+        public string EditUrl(string controlKey)
+        {
+            return Globals.NavigateURL(TabId, controlKey, "mid=" + ModuleId);
+        }
+    }
+}
