@@ -236,10 +236,10 @@ namespace branoRo.DNN.Modules.UrlMaster
 			//  Confirm change to the event log
 			if ((settings is not null))
 			{
-				// Any page extension usage other than None on the settings being saved needs
+				// Any page extension usage other than AlwaysUse on the settings being saved needs
 				// managed handling of all requests; otherwise every stored settings set is
 				// checked.
-				if ((int)settings.PageExtensionUsageValue != (int)PageExtensionUsageTypes.None)
+				if ((int)settings.PageExtensionUsageValue != (int)PageExtensionUsageTypes.AlwaysUse)
 				{
 					wildcard = true;
 				}
@@ -678,9 +678,9 @@ namespace branoRo.DNN.Modules.UrlMaster
 					SetAttribute(name, settings.PageExtensionUsageValue.ToString(), node, configFile);
 					break;
 				case "pageExtension":
-					// A page extension is kept only for None or PageOnly usage; any other usage
+					// A page extension is kept only for AlwaysUse or PageOnly usage; any other usage
 					// drops the attribute.
-					if (((int)settings.PageExtensionUsageValue == (int)PageExtensionUsageTypes.None) || settings.PageExtensionUsageValue == PageExtensionUsageTypes.PageOnly)
+					if (((int)settings.PageExtensionUsageValue == (int)PageExtensionUsageTypes.AlwaysUse) || settings.PageExtensionUsageValue == PageExtensionUsageTypes.PageOnly)
 					{
 						SetAttribute(name, settings.PageExtension, node, configFile);
 					}
@@ -706,7 +706,7 @@ namespace branoRo.DNN.Modules.UrlMaster
 					SetAttribute(name, settings.ParameterHandlingValue.ToString(), node, configFile);
 					break;
 				case "forwardExternalUrls":
-					if ((int)settings.ForwardExternalUrlsValue != (int)ForwardExternalUrlTypes.None)
+					if ((int)settings.ForwardExternalUrlsValue != (int)DNNPageForwardTypes.NoForward)
 					{
 						SetAttribute(name, settings.ForwardExternalUrlsValue.ToString(), node, configFile);
 					}
@@ -1101,7 +1101,7 @@ namespace branoRo.DNN.Modules.UrlMaster
 				List<FriendlyUrlSettings> settingsList = providerSettings.FriendlyUrlSettingsList();
 				foreach (FriendlyUrlSettings settings in settingsList)
 				{
-					if ((int)settings.PageExtensionUsageValue != (int)PageExtensionUsageTypes.None)
+					if ((int)settings.PageExtensionUsageValue != (int)PageExtensionUsageTypes.AlwaysUse)
 					{
 						wildcard = true;
 						break;

@@ -19,6 +19,7 @@ namespace DotNetNuke.Entities.Portals
         public string DefaultLanguage { get; set; }
         public string Email { get; set; }
         public string SkinSrc { get; set; }
+        public int HomeTabId { get; set; }
 
         internal static PortalInfo Fill(IDataReader reader)
         {
@@ -29,6 +30,7 @@ namespace DotNetNuke.Entities.Portals
             portal.DefaultLanguage = Convert.ToString(reader["DefaultLanguage"]);
             portal.Email = Convert.ToString(reader["Email"]);
             portal.SkinSrc = Convert.ToString(reader["SkinSrc"]);
+            portal.HomeTabId = reader["HomeTabId"] == DBNull.Value ? -1 : Convert.ToInt32(reader["HomeTabId"]);
             return portal;
         }
     }
@@ -101,6 +103,17 @@ namespace DotNetNuke.Entities.Portals
             using (IDataReader reader = DataProvider.Instance().ExecuteSql("SELECT * FROM Portals WHERE PortalID = @PortalID", "@PortalID", portalId))
             {
                 return reader.Read() ? PortalInfo.Fill(reader) : null;
+            }
+        }
+
+        /// <summary>
+        /// A setting of the portal (PortalSettings table), or the default when it has none.
+        /// </summary>
+        public static string GetPortalSetting(string settingName, int portalID, string defaultValue)
+        {
+            using (IDataReader reader = DataProvider.Instance().ExecuteSql("SELECT SettingValue FROM PortalSettings WHERE PortalID = @PortalID AND SettingName = @SettingName", "@PortalID", portalID, "@SettingName", settingName))
+            {
+                return reader.Read() && !reader.IsDBNull(0) ? reader.GetString(0) : defaultValue;
             }
         }
 

@@ -361,7 +361,7 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses {
         /// <returns>True if the new value is different from the old value</returns>
         /// <seealso cref="KeyUpdatedEventHandler">KeyUpdatedEventHandler</seealso>
         /// <seealso cref="KeyUpdatedEventArgs">KeyUpdatedEventArgs</seealso>
-        protected bool CheckIsDifferent(ValueType oldValue, ValueType newValue, bool isKeyProperty) {
+        protected bool CheckIsDifferent(ValueType oldValue, ValueType newValue, bool isKeyProperty = false) {
             // Equals on the boxed values compares by value, so 5 against 5 is no change. While
             // loading, a difference is ignored and false is returned.
             if (!newValue.Equals(oldValue)) {
@@ -382,7 +382,7 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses {
         /// <param name="newValue">New value of the property</param>
         /// <param name="isKeyProperty">Value indicating if the valyue is for the key property (triggering the KeyUpdated event)</param>
         /// <returns>True if new object is different from the old.</returns>
-        protected bool CheckIsDifferent(object oldValue, object newValue, bool isKeyProperty) {
+        protected bool CheckIsDifferent(object oldValue, object newValue, bool isKeyProperty = false) {
             // This is reference comparison on object. Two equal strings held in separate instances
             // count as different.
             if (oldValue != newValue) {
