@@ -1,0 +1,1 @@
+DELETE FROM ifty_um_TabAliasSkins WHERE TabId = @TabId AND PortalAliasId = @PortalAliasId;

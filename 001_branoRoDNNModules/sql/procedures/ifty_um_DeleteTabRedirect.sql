@@ -1,0 +1,1 @@
+DELETE FROM ifty_um_TabRedirects WHERE TabId = @TabId AND SeqNum = @SeqNum;

@@ -1,0 +1,1 @@
+SELECT UserID, Username, DisplayName FROM Users WHERE UserID = @UserId;

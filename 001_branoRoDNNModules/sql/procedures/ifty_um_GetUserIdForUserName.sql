@@ -1,0 +1,1 @@
+SELECT UserID FROM Users WHERE Username = @Username OR REPLACE(Username, ' ', @SpaceReplacement) = @Username;
