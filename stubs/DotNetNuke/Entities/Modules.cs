@@ -4,6 +4,7 @@ namespace DotNetNuke.Entities.Modules
 {
     using System;
     using System.Collections;
+    using System.Collections.Generic;
     using System.Data;
     using System.IO;
     using System.Web;
@@ -32,21 +33,44 @@ namespace DotNetNuke.Entities.Modules
 
     public class ModuleController
     {
+        private static List<ModuleInfo> ReadModules(string sql, params object[] namesAndValues)
+        {
+            List<ModuleInfo> modules = new List<ModuleInfo>();
+            using (IDataReader reader = DataProvider.Instance().ExecuteSql(sql, namesAndValues))
+            {
+                while (reader.Read())
+                {
+                    ModuleInfo module = new ModuleInfo();
+                    module.ModuleID = Convert.ToInt32(reader["ModuleID"]);
+                    module.TabID = Convert.ToInt32(reader["TabID"]);
+                    module.PortalID = Convert.ToInt32(reader["PortalID"]);
+                    module.DesktopModuleID = Convert.ToInt32(reader["DesktopModuleID"]);
+                    module.ModuleTitle = Convert.ToString(reader["ModuleTitle"]);
+                    modules.Add(module);
+                }
+            }
+            return modules;
+        }
+
         public ModuleInfo GetModule(int moduleId, int tabId)
         {
-            using (IDataReader reader = DataProvider.Instance().ExecuteSql("SELECT * FROM Modules WHERE ModuleID = @ModuleID AND TabID = @TabID", "@ModuleID", moduleId, "@TabID", tabId))
+            List<ModuleInfo> modules = ReadModules("SELECT * FROM Modules WHERE ModuleID = @ModuleID AND TabID = @TabID", "@ModuleID", moduleId, "@TabID", tabId);
+            return modules.Count > 0 ? modules[0] : null;
+        }
+
+        internal List<ModuleInfo> GetTabModules(int tabId)
+        {
+            return ReadModules("SELECT * FROM Modules WHERE TabID = @TabID ORDER BY ModuleID", "@TabID", tabId);
+        }
+
+        /// <summary>
+        /// The source of the desktop module's control with the key ("" for its view), or null.
+        /// </summary>
+        internal string GetModuleControlSrc(int desktopModuleId, string controlKey)
+        {
+            using (IDataReader reader = DataProvider.Instance().ExecuteSql("SELECT ControlSrc FROM ModuleControls WHERE DesktopModuleID = @DesktopModuleID AND ControlKey = @ControlKey", "@DesktopModuleID", desktopModuleId, "@ControlKey", controlKey))
             {
-                if (!reader.Read())
-                {
-                    return null;
-                }
-                ModuleInfo module = new ModuleInfo();
-                module.ModuleID = Convert.ToInt32(reader["ModuleID"]);
-                module.TabID = Convert.ToInt32(reader["TabID"]);
-                module.PortalID = Convert.ToInt32(reader["PortalID"]);
-                module.DesktopModuleID = Convert.ToInt32(reader["DesktopModuleID"]);
-                module.ModuleTitle = Convert.ToString(reader["ModuleTitle"]);
-                return module;
+                return reader.Read() ? reader.GetString(0) : null;
             }
         }
 

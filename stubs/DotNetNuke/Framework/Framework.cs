@@ -4,6 +4,9 @@ namespace DotNetNuke.Framework
 {
     using System;
     using System.Web.Compilation;
+    using System.Web.UI;
+    using DotNetNuke.Entities.Modules;
+    using DotNetNuke.Entities.Portals;
     using DotNetNuke.Framework.Providers;
 
     public class Reflection
@@ -36,9 +39,41 @@ namespace DotNetNuke.Framework
     }
 
     /// <summary>
-    /// The page that hosts the modules (Default.aspx).
+    /// The page that hosts the modules (Default.aspx): for "?tabid=N" it loads each module of the
+    /// page with its view control, or for "&amp;mid=M&amp;ctl=KEY" module M with its control of
+    /// that key (ModuleControls table), into the page's ContentPane.
     /// </summary>
     public class CDefault : System.Web.UI.Page
     {
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            PortalSettings portalSettings = PortalController.GetCurrentPortalSettings();
+            Control pane = FindControl("ContentPane");
+            if (portalSettings == null || pane == null)
+            {
+                return;
+            }
+            Title = portalSettings.ActiveTab.Title ?? portalSettings.ActiveTab.TabName;
+            int moduleId;
+            bool oneModule = int.TryParse(Request.QueryString["mid"], out moduleId);
+            ModuleController moduleController = new ModuleController();
+            foreach (ModuleInfo module in moduleController.GetTabModules(portalSettings.ActiveTab.TabID))
+            {
+                if (oneModule && module.ModuleID != moduleId)
+                {
+                    continue;
+                }
+                string controlSrc = moduleController.GetModuleControlSrc(module.DesktopModuleID, oneModule ? Request.QueryString["ctl"] ?? "" : "");
+                if (controlSrc == null)
+                {
+                    continue;
+                }
+                PortalModuleBase control = (PortalModuleBase)LoadControl("~/" + controlSrc);
+                control.ID = "ctr" + module.ModuleID;
+                control.ModuleConfiguration = module;
+                pane.Controls.Add(control);
+            }
+        }
     }
 }

@@ -8,6 +8,7 @@ CREATE TABLE UserPortals (UserID INT, PortalID INT);
 CREATE TABLE HostSettings (SettingName NVARCHAR(50) PRIMARY KEY, SettingValue NVARCHAR(256));
 CREATE TABLE PortalSettings (PortalID INT, SettingName NVARCHAR(50), SettingValue NVARCHAR(2000), PRIMARY KEY (PortalID, SettingName));
 CREATE TABLE DesktopModules (DesktopModuleID INTEGER PRIMARY KEY, FolderName NVARCHAR(128), FriendlyName NVARCHAR(128));
-CREATE TABLE Modules (ModuleID INTEGER PRIMARY KEY, TabID INT, PortalID INT, DesktopModuleID INT, ModuleTitle NVARCHAR(256), ControlSrc NVARCHAR(256));
+CREATE TABLE Modules (ModuleID INTEGER PRIMARY KEY, TabID INT, PortalID INT, DesktopModuleID INT, ModuleTitle NVARCHAR(256));
+CREATE TABLE ModuleControls (ModuleControlID INTEGER PRIMARY KEY, DesktopModuleID INT, ControlKey NVARCHAR(50), ControlSrc NVARCHAR(256));
 CREATE TABLE ModuleSettings (ModuleID INT, SettingName NVARCHAR(50), SettingValue NVARCHAR(2000), PRIMARY KEY (ModuleID, SettingName));
 CREATE TABLE Languages (CultureCode NVARCHAR(10) PRIMARY KEY, CultureName NVARCHAR(200));
