@@ -9,7 +9,7 @@ WEB_PORT=${WEB_PORT:-8080}
 RUN=${RUN_DIR:-$PWD/run}
 export MONO_IOMAP=all
 
-dotnet build branoRo.UrlMaster.slnx -nologo -v quiet || true
+dotnet build branoRo.UrlMaster.slnx -nologo -v quiet
 dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v quiet
 dotnet build stubs/WebHost/WebHost.csproj -nologo -v quiet
 

@@ -41,3 +41,31 @@ INSERT INTO ModuleControls (DesktopModuleID, ControlKey, ControlSrc)
     UNION ALL SELECT 'Licence', 'DesktopModules/branoRo.UrlMaster/LicenceUpload.ascx') c;
 INSERT INTO Modules VALUES (1, 8, 0, 1, 'Portal Urls');
 INSERT INTO Modules VALUES (2, 10, -1, 2, 'Friendly Url Settings');
+
+-- Blog module on the Blog page: one blog with entries, categories and tags
+INSERT INTO DesktopModules VALUES (3, 'Blog', 'Blog');
+INSERT INTO DesktopModules VALUES (4, 'CATALooKStore', 'Catalook Store');
+INSERT INTO DesktopModules VALUES (5, 'PropertyAgent', 'Property Agent');
+INSERT INTO Modules VALUES (3, 4, 0, 3, 'Blog');
+INSERT INTO Modules VALUES (4, 5, 0, 4, 'Store');
+INSERT INTO Modules VALUES (5, 6, 0, 5, 'Properties');
+INSERT INTO Blog_Blogs VALUES (1, 0, 2, 'Johns Notes', 4);
+INSERT INTO Blog_Entries VALUES (1, 1, 'Hello World', '2026-01-15 10:00:00.000', 1);
+INSERT INTO Blog_Entries VALUES (2, 1, 'Friendly Urls in DNN', '2026-02-20 09:30:00.000', 1);
+INSERT INTO Blog_Categories VALUES (1, 0, 'News', 'news', NULL);
+INSERT INTO Blog_Tags VALUES (1, 0, 'Seo', 'seo');
+
+-- Catalook store on the Store page: categories, an advanced category and products
+INSERT INTO CAT_Categories VALUES (1, 0, 'Shirts', 'All our shirts');
+INSERT INTO CAT_AdvCats VALUES (1, 0, NULL, 'Summer Sale', 'Summer sale items', 5);
+INSERT INTO CAT_Products VALUES (1, 0, 1, 'Red Shirt', 'A red cotton shirt', 'Red Cotton Shirt', '');
+INSERT INTO CAT_Products VALUES (2, 0, 1, 'Blue Shirt', 'A blue linen shirt', 'Blue Linen Shirt', '');
+
+-- Property Agent on the Properties page: types, custom fields and properties
+INSERT INTO PropertyAgent_PropertyType VALUES (1, 5, NULL, 'Houses', 'Family houses');
+INSERT INTO PropertyAgent_PropertyType VALUES (2, 5, 1, 'Villas', 'Villas by the sea');
+INSERT INTO PropertyAgent_CustomField VALUES (1, 5, 'Town');
+INSERT INTO PropertyAgent_CustomField VALUES (2, 5, 'Headline');
+INSERT INTO PropertyAgent_Property VALUES (1, 5, 2, 2, '2026-03-01 12:00:00.000');
+INSERT INTO PropertyAgent_PropertyValue VALUES (1, 1, 'Malaga');
+INSERT INTO PropertyAgent_PropertyValue VALUES (1, 2, 'Sea View Villa');

@@ -123,27 +123,53 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
 
         /// <summary>
         /// The module providers that run for the page: those of the page itself, then those of
-        /// all pages of its portal; only active ones.
+        /// all pages of its portal (tab -1: only those); only active ones whose licence allows
+        /// the url's domain; a refused licence adds its message.
         /// </summary>
-        internal static List<ModuleFriendlyUrlProvider> ProvidersForTab(ModuleFriendlyUrlProviderCol providers, int tabId, int portalId)
+        internal static List<ModuleFriendlyUrlProvider> ProvidersForTab(ModuleFriendlyUrlProviderCol providers, int tabId, int portalId, Uri requestUri, List<string> messages)
         {
             List<ModuleFriendlyUrlProvider> result = new List<ModuleFriendlyUrlProvider>();
             if (providers == null)
             {
                 return result;
             }
-            foreach (ModuleFriendlyUrlProvider provider in providers.FindByTabId(tabId))
+            List<ModuleFriendlyUrlProvider> candidates = new List<ModuleFriendlyUrlProvider>();
+            if (tabId >= 0)
             {
-                if (provider.PortalIds.Contains(portalId) && !result.Contains(provider))
+                foreach (ModuleFriendlyUrlProvider provider in providers.FindByTabId(tabId))
                 {
-                    result.Add(provider);
+                    if (provider.PortalIds.Contains(portalId))
+                    {
+                        candidates.Add(provider);
+                    }
                 }
             }
             foreach (ModuleFriendlyUrlProvider provider in providers.FindByPortalId(portalId))
             {
-                if (provider.AllTabs && !result.Contains(provider))
+                if (provider.AllTabs)
+                {
+                    candidates.Add(provider);
+                }
+            }
+            foreach (ModuleFriendlyUrlProvider provider in candidates)
+            {
+                string messageHtml;
+                string debugMessage;
+                if (result.Contains(provider))
+                {
+                    continue;
+                }
+                if (provider.IsLicensed(requestUri, out messageHtml, out debugMessage))
                 {
                     result.Add(provider);
+                }
+                else
+                {
+                    messages.Add(provider.FriendlyName + " is not used: its licence is refused for " + requestUri.Host);
+                }
+                if (!string.IsNullOrEmpty(debugMessage))
+                {
+                    messages.Add(debugMessage);
                 }
             }
             return result;
@@ -219,7 +245,7 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
             if (friendlyPath.Length > 0)
             {
                 FriendlyUrlOptions options = GetOptions(settings);
-                foreach (ModuleFriendlyUrlProvider provider in ProvidersForTab(providers, tab.TabID, tab.PortalID))
+                foreach (ModuleFriendlyUrlProvider provider in ProvidersForTab(providers, tab.TabID, tab.PortalID, new Uri("http://" + httpAlias + "/"), messages))
                 {
                     bool providerUsesDnnPagePath;
                     string changed = provider.ChangeFriendlyUrl(tab, friendlyPath, options, cultureCode, ref endingPageName, out providerUsesDnnPagePath, ref messages);
@@ -433,7 +459,7 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
             }
 
             // no page path: the providers whose urls leave it out
-            foreach (ModuleFriendlyUrlProvider provider in providers.FindByPortalId(alias.PortalID))
+            foreach (ModuleFriendlyUrlProvider provider in FriendlyUrlController.ProvidersForTab(providers, -1, alias.PortalID, requestUri, messages))
             {
                 if (provider.AlwaysUsesDnnPagePath(alias.PortalID))
                 {
@@ -450,7 +476,7 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
                 if (tabMatch.Success)
                 {
                     result.TabId = int.Parse(tabMatch.Groups["tabid"].Value);
-                    result.RewritePath = "Default.aspx?" + providerQuery.TrimStart('&') + (originalQuery.Length > 0 ? "&" + originalQuery : "");
+                    result.RewritePath = "Default.aspx?" + providerQuery.TrimStart('?', '&') + (originalQuery.Length > 0 ? "&" + originalQuery : "");
                     return;
                 }
             }
@@ -472,7 +498,7 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
             {
                 return;
             }
-            foreach (ModuleFriendlyUrlProvider provider in FriendlyUrlController.ProvidersForTab(providers, tabId, alias.PortalID))
+            foreach (ModuleFriendlyUrlProvider provider in FriendlyUrlController.ProvidersForTab(providers, tabId, alias.PortalID, requestUri, messages))
             {
                 string location;
                 if (provider.CheckForRedirect(tabId, alias.PortalID, alias.HTTPAlias, requestUri, queryString, options, out location, ref messages))
@@ -510,7 +536,7 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
             string query = "";
             if (remaining.Length > 0)
             {
-                foreach (ModuleFriendlyUrlProvider provider in FriendlyUrlController.ProvidersForTab(providers, entry.TabId, alias.PortalID))
+                foreach (ModuleFriendlyUrlProvider provider in FriendlyUrlController.ProvidersForTab(providers, entry.TabId, alias.PortalID, requestUri, messages))
                 {
                     int status;
                     string location;
@@ -522,7 +548,7 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
                     if (!string.IsNullOrEmpty(providerQuery))
                     {
                         messages.Add(provider.FriendlyName + " rewrote to " + providerQuery);
-                        query = "&" + providerQuery.TrimStart('&');
+                        query = "&" + Regex.Replace(providerQuery.TrimStart('?', '&'), @"^tabid=\d+&?", "", RegexOptions.IgnoreCase);
                         break;
                     }
                 }

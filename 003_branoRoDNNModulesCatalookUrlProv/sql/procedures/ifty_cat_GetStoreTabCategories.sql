@@ -1,0 +1,1 @@
+SELECT TabID AS TabId, AdvCatID AS AdvCatId FROM CAT_AdvCats WHERE PortalID = @portalId AND TabID IS NOT NULL;
