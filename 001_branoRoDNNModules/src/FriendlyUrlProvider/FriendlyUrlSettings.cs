@@ -645,13 +645,13 @@ namespace branoRo.DNN.Modules.UrlMaster.Entities
 
         #region Portal aliases
         /// <summary>
-        /// The aliases chosen for each portal (usePortalAlias); null when none are.
+        /// The aliases chosen for each portal (usePortalAlias); empty when none are.
         /// </summary>
         public ChosenPortalAliasCol ChosenPortalAliases
         {
             get
             {
-                if (_chosenPortalAliases == null && GetString("usePortalAlias", "").Length > 0)
+                if (_chosenPortalAliases == null)
                 {
                     _chosenPortalAliases = new ChosenPortalAliasCol(this, GetString("usePortalAlias", ""));
                 }

@@ -206,7 +206,7 @@ namespace branoRo.DNN.Modules.UrlMaster
             standard.SeqNum = tab.TabRedirects.GetNextAvailableSeqNum(false);
             standard.TabId = tab.TabID;
             standard.FixedUrl = true;
-            standard.Url = "/" + FriendlyUrlController.StandardPagePath(tab, settings) + (settings.PageExtensionUsageValue == PageExtensionUsageTypes.Never ? "" : settings.PageExtension);
+            standard.Url = FriendlyUrlController.StandardPagePath(tab, settings) + (settings.PageExtensionUsageValue == PageExtensionUsageTypes.Never ? "" : settings.PageExtension);
             standard.HttpStatus = "200";
             standard.CultureCode = tab.CultureCode;
             tab.TabRedirects.Add(standard);

@@ -435,11 +435,11 @@ namespace branoRo.DNN.Modules.Licensing
 
         /// <summary>
         /// Checks the main path first and then the trial path. When neither file exists it returns
-        /// the empty string, not null.
+        /// null.
         /// </summary>
         private static string GetLicenceFilePath(string path, string trialPath)
         {
-            string rc = "";
+            string rc = null;
             if (File.Exists(path) == true)
             {
                 rc = path;

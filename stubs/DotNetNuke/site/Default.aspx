@@ -5,6 +5,7 @@
 <head runat="server"><title>DNN stand-in</title></head>
 <body>
 <form id="Form" runat="server">
+<asp:ScriptManager ID="ScriptManager" runat="server" />
 <div id="ContentPane" runat="server"></div>
 </form>
 </body>

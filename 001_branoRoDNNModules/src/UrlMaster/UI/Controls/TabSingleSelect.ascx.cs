@@ -30,6 +30,8 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
         public event OnTabSelected OnSelectedIndexChanged;
 
         private DropDownList ddlTabs;
+        private bool _selectFirstWhenShown;
+        private bool _firstSelected;
         private TextBox txtSearch;
         private Label lblPage;
 
@@ -144,13 +146,23 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
         }
 
         /// <summary>
-        /// Chooses the first page of the list when none is chosen, and tells the listeners.
+        /// On the first request of the page, chooses the first page of the list (as soon as the
+        /// list is shown) and tells the listeners; a postback keeps the page that was chosen.
         /// </summary>
         public void SelectFirstRecord()
         {
             EnsureChildControls();
-            if (TabId < 1 && ddlTabs.Items.Count > 0)
+            if (Page != null && Page.IsPostBack)
             {
+                return;
+            }
+            if (ddlTabs.Items.Count == 0)
+            {
+                _selectFirstWhenShown = true;
+            }
+            else if (!_firstSelected)
+            {
+                _firstSelected = true;
                 ddlTabs.SelectedIndex = 0;
                 RaiseSelected();
             }
@@ -182,6 +194,11 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
                 selected.Selected = true;
             }
             lblPage.Text = " " + GetInt("Page", 1) + " / " + numPages + " ";
+            if (_selectFirstWhenShown)
+            {
+                _selectFirstWhenShown = false;
+                SelectFirstRecord();
+            }
         }
 
         private void Pager_Command(object sender, CommandEventArgs e)
