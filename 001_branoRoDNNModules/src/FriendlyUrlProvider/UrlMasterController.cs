@@ -89,6 +89,11 @@ namespace branoRo.DNN.Modules.UrlMaster
             try
             {
                 RewriteController.ProcessRequest(requestUri, result, queryString, settings, messages);
+                // a form is posted back to the url it came from, so posts are never redirected
+                if (string.Equals(httpMethod, "POST", StringComparison.OrdinalIgnoreCase) && result.FinalUrl != null && result.Action != UrlAction.ActionType.Output404)
+                {
+                    result.Action = UrlAction.ActionType.Continue;
+                }
             }
             catch (Exception ex)
             {

@@ -176,12 +176,25 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
         }
 
         /// <summary>
+        /// Whether the page is an admin or host page, which keeps its unfriendly url unless the
+        /// settings ask for friendly admin and host urls.
+        /// </summary>
+        internal static bool IsAdminOrHostTab(TabInfo tab)
+        {
+            return tab.PortalID == -1 || (tab.TabPath != null && (tab.TabPath.StartsWith("//Admin") || tab.TabPath.StartsWith("//Host")));
+        }
+
+        /// <summary>
         /// The friendly url of a page path such as "Default.aspx?TabId=42&amp;EntryId=7" on the
         /// alias.
         /// </summary>
         internal static string FriendlyUrl(TabInfo tab, string path, string pageName, string httpAlias, bool ignoreCustomRedirects, FriendlyUrlSettings settings, ModuleFriendlyUrlProviderCol providers, List<string> messages)
         {
             string query = path.Contains("?") ? path.Substring(path.IndexOf('?') + 1) : "";
+            if (!settings.FriendlyAdminHostUrls && IsAdminOrHostTab(tab))
+            {
+                return "http://" + httpAlias + "/Default.aspx?TabId=" + tab.TabID + Regex.Replace("&" + query, @"&tabid=\d+", "", RegexOptions.IgnoreCase).TrimEnd('&');
+            }
             List<KeyValuePair<string, string>> parameters = new List<KeyValuePair<string, string>>();
             string cultureCode = null;
             foreach (string pair in query.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
@@ -336,7 +349,7 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
                 return index;
             }
             index = new Dictionary<string, UrlIndexEntry>();
-            Dictionary<int, TabInfoEx> tabs = DataProvider.Instance().GetTabs(portalId, true, false);
+            Dictionary<int, TabInfoEx> tabs = DataProvider.Instance().GetTabs(portalId, true, true);
             // custom urls first, so that a page's standard path does not hide another page's custom url
             foreach (TabInfoEx tab in tabs.Values)
             {
@@ -489,12 +502,12 @@ namespace branoRo.UrlMaster.Services.UrlRewrite
             string query = requestUri.Query.TrimStart('?');
             result.RewritePath = "Default.aspx?" + query;
             TabInfo tab = new TabController().GetTab(tabId);
-            if (tab == null || tab.PortalID != alias.PortalID)
+            if (tab == null || (tab.PortalID != alias.PortalID && tab.PortalID != -1))
             {
                 Set404(result, settings, "Page " + tabId + " not found");
                 return;
             }
-            if (!settings.RedirectUnfriendly || IsNotRedirected(requestUri, settings, tab))
+            if (!settings.RedirectUnfriendly || IsNotRedirected(requestUri, settings, tab) || (!settings.FriendlyAdminHostUrls && FriendlyUrlController.IsAdminOrHostTab(tab)))
             {
                 return;
             }
