@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Builds the parts, creates a fresh database for the example site, starts the SQL Server stand-in
 # and the web host on 127.0.0.1, and prints the screens' URLs. Ports: SQL_PORT (14330), WEB_PORT
-# (8080); the site is laid out in RUN_DIR (./run). Stops both with Ctrl+C.
+# (8080); the site is laid out in RUN_DIR (./run); NO_BUILD=1 skips the build. Stops both with
+# Ctrl+C.
 set -euo pipefail
 cd "$(dirname "$0")"
 SQL_PORT=${SQL_PORT:-14330}
@@ -9,9 +10,11 @@ WEB_PORT=${WEB_PORT:-8080}
 RUN=${RUN_DIR:-$PWD/run}
 export MONO_IOMAP=all
 
-dotnet build branoRo.UrlMaster.slnx -nologo -v quiet
-dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v quiet
-dotnet build stubs/WebHost/WebHost.csproj -nologo -v quiet
+if [ -z "${NO_BUILD:-}" ]; then
+    dotnet build branoRo.UrlMaster.slnx -nologo -v quiet
+    dotnet build stubs/SqlServer/SqlServer.csproj -nologo -v quiet
+    dotnet build stubs/WebHost/WebHost.csproj -nologo -v quiet
+fi
 
 rm -rf "$RUN"
 mkdir -p "$RUN/site/bin" "$RUN/site/App_Data"

@@ -35,10 +35,10 @@ namespace Tests
         {
             site.Run(() =>
             {
-                SiteFixture.Request("http://127.0.0.1:8080/Default.aspx?tabid=3");
+                SiteFixture.Request("http://127.0.0.1:8081/Default.aspx?tabid=3");
                 TabInfo tab = new TabController().GetTab(3);
-                string url = UrlMasterController.GetImprovedFriendlyUrl(tab, "Default.aspx?TabId=3&foo=bar", "Default.aspx", "127.0.0.1:8080", false);
-                Assert.Equal("http://127.0.0.1:8080/About-Us/Our-Team/foo/bar.aspx", url);
+                string url = UrlMasterController.GetImprovedFriendlyUrl(tab, "Default.aspx?TabId=3&foo=bar", "Default.aspx", "127.0.0.1:8081", false);
+                Assert.Equal("http://127.0.0.1:8081/About-Us/Our-Team/foo/bar.aspx", url);
             });
         }
 
@@ -48,7 +48,7 @@ namespace Tests
             site.Run(() =>
             {
                 List<string> messages;
-                UrlAction result = Rewrite("http://127.0.0.1:8080/About-Us/Our-Team/foo/bar.aspx", out messages);
+                UrlAction result = Rewrite("http://127.0.0.1:8081/About-Us/Our-Team/foo/bar.aspx", out messages);
                 Assert.Equal(UrlAction.ActionType.Continue, result.Action);
                 Assert.Equal(3, result.TabId);
                 Assert.Equal("Default.aspx?TabId=3&foo=bar", result.RewritePath);
@@ -61,10 +61,10 @@ namespace Tests
             site.Run(() =>
             {
                 List<string> messages;
-                UrlAction result = Rewrite("http://localhost:8080/Default.aspx?tabid=2", out messages);
+                UrlAction result = Rewrite("http://localhost:8081/Default.aspx?tabid=2", out messages);
                 Assert.Equal(UrlAction.ActionType.Redirect301, result.Action);
                 Assert.Equal(UrlAction.RedirectReason.Unfriendly_Url_Requested, result.Reason);
-                Assert.Equal("http://localhost:8080/About-Us.aspx", result.FinalUrl);
+                Assert.Equal("http://localhost:8081/About-Us.aspx", result.FinalUrl);
             });
         }
 
@@ -74,7 +74,7 @@ namespace Tests
             site.Run(() =>
             {
                 List<string> messages;
-                UrlAction result = Rewrite("http://127.0.0.1:8080/no-such-page.aspx", out messages);
+                UrlAction result = Rewrite("http://127.0.0.1:8081/no-such-page.aspx", out messages);
                 Assert.Equal(UrlAction.ActionType.Output404, result.Action);
                 Assert.Equal(-1, result.TabId);
             });

@@ -1,8 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
+using System.Net;
 using System.Threading;
 using System.Web;
 using System.Web.Hosting;
@@ -12,58 +11,42 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Starts the SQL Server stand-in on port 14331 with a fresh database of the example site (as
-    /// start.sh makes it), and the test folder as an ASP.NET application (it holds the site's
-    /// web.config, Default.aspx, views and bin folder), for the tests of the "site" collection.
-    /// Run executes a test's body in that application's domain, as the web host runs the site.
+    /// Starts the example site with the README's start command (start.sh) on its own ports, SQL
+    /// Server stand-in 14331 and web host 8081, in a fresh folder with a fresh database; and makes
+    /// the test folder an ASP.NET application on the same database. Run executes a test's body
+    /// in that application's domain, as the web host runs the site.
     /// </summary>
     public sealed class SiteFixture : IDisposable
     {
-        internal const int SqlPort = 14331;
-        private readonly Process server;
+        internal const string Site = "http://127.0.0.1:8081";
+        private readonly Process start;
         private readonly SiteHost host;
 
         public SiteFixture()
         {
-            string root = RepositoryRoot;
-            string db = Path.Combine(Path.GetTempPath(), "branoro-tests-" + Guid.NewGuid().ToString("N") + ".db");
-            List<string> args = new List<string> { Path.Combine(root, "stubs/SqlServer/bin/SqlServer.dll"), "--port", SqlPort.ToString(), "--db", db, "--init" };
-            args.Add(Path.Combine(root, "stubs/DotNetNuke/sql/Schema.sql"));
-            args.Add(Path.Combine(root, "stubs/ModuleData/sql/ModuleTables.sql"));
-            args.Add(Path.Combine(root, "001_branoRoDNNModules/sql/Tables.sql"));
-            args.Add(Path.Combine(root, "example/Data.sql"));
-            args.Add("--procedures");
-            foreach (string part in Directory.GetDirectories(root, "00*"))
+            RunDirectory = Path.Combine(Path.GetTempPath(), "branoro-tests-" + Guid.NewGuid().ToString("N"));
+            ProcessStartInfo info = new ProcessStartInfo("bash", Path.Combine(RepositoryRoot, "start.sh"));
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.EnvironmentVariables["SQL_PORT"] = "14331";
+            info.EnvironmentVariables["WEB_PORT"] = "8081";
+            info.EnvironmentVariables["RUN_DIR"] = RunDirectory;
+            info.EnvironmentVariables["NO_BUILD"] = "1";
+            start = Process.Start(info);
+            for (int i = 0; start.StandardOutput.ReadLine() is string line && !line.StartsWith("The example site runs at"); i++)
             {
-                if (Directory.Exists(Path.Combine(part, "sql/procedures")))
-                {
-                    args.Add(Path.Combine(part, "sql/procedures"));
-                }
             }
-            ProcessStartInfo start = new ProcessStartInfo("dotnet", string.Join(" ", args.ToArray()));
-            start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
-            server = Process.Start(start);
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (TcpClient client = new TcpClient("127.0.0.1", SqlPort))
-                    {
-                    }
-                    host = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", AppDomain.CurrentDomain.BaseDirectory);
-                    return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(200);
-                }
-            }
-            throw new InvalidOperationException("The SQL Server stand-in did not start");
+            host = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", AppDomain.CurrentDomain.BaseDirectory);
         }
 
         /// <summary>
-        /// Runs the body (a static method or a lambda that captures nothing) in the site's domain.
+        /// The folder that start.sh lays the site out in (site/ and the database).
+        /// </summary>
+        internal string RunDirectory { get; private set; }
+
+        /// <summary>
+        /// Runs the body (a static method or a lambda that captures nothing) in the test folder's
+        /// application domain.
         /// </summary>
         internal void Run(Action body)
         {
@@ -101,10 +84,9 @@ namespace Tests
 
         public void Dispose()
         {
-            if (!server.HasExited)
-            {
-                server.Kill();
-            }
+            Process.Start("kill", "-TERM " + start.Id).WaitForExit();
+            start.WaitForExit(10000);
+            Directory.Delete(RunDirectory, true);
         }
 
         private class TestWorkerRequest : SimpleWorkerRequest
@@ -135,7 +117,7 @@ namespace Tests
     }
 
     /// <summary>
-    /// Lives in the site's application domain and runs the tests' bodies there.
+    /// Lives in the test folder's application domain and runs the tests' bodies there.
     /// </summary>
     public class SiteHost : MarshalByRefObject
     {
