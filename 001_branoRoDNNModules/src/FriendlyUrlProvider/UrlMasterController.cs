@@ -293,9 +293,15 @@ namespace branoRo.DNN.Modules.UrlMaster
             return null;
         }
 
+        /// <summary>
+        /// Keeps the action being edited; null (no action chosen and none saved) keeps nothing.
+        /// </summary>
         public static void StashUserAction(UserProfileAction action)
         {
-            SessionItems[string.Format(UserActionSessionKey, action.PortalId)] = action;
+            if (action != null)
+            {
+                SessionItems[string.Format(UserActionSessionKey, action.PortalId)] = action;
+            }
         }
 
         public static void FlushUserProfileActions()

@@ -168,6 +168,10 @@ namespace branoRo.DNN.Modules.UrlMaster.Data
                     {
                         continue;
                     }
+                    if (tab.AliasSkins == null)
+                    {
+                        tab.AliasSkins = new TabAliasSkinInfoCol(tab);
+                    }
                     TabAliasSkinInfo skin = new TabAliasSkinInfo(tab.AliasSkins);
                     skin.IsLoading = true;
                     skin.TabId = tab.TabID;
@@ -249,9 +253,16 @@ namespace branoRo.DNN.Modules.UrlMaster.Data
             return count;
         }
 
+        /// <summary>
+        /// A page without alias skins has none to save.
+        /// </summary>
         public override int Save(TabAliasSkinInfoCol tabAliasSkinInfoCol)
         {
             int count = 0;
+            if (tabAliasSkinInfoCol == null)
+            {
+                return count;
+            }
             foreach (TabAliasSkinInfo skin in new ArrayList(tabAliasSkinInfoCol))
             {
                 if (skin.MarkedDelete)
@@ -336,8 +347,16 @@ namespace branoRo.DNN.Modules.UrlMaster.Data
             return actions;
         }
 
+        /// <summary>
+        /// Writes the portal's action, or deletes it when it is marked for deletion.
+        /// </summary>
         public override int Save(UserProfileAction action)
         {
+            if (action.MarkedDelete)
+            {
+                ExecuteNonQuery("DeleteUserProfileAction", new SqlParameter("@PortalId", action.PortalId));
+                return 1;
+            }
             ExecuteNonQuery("SaveUserProfileAction",
                 new SqlParameter("@PortalId", action.PortalId),
                 new SqlParameter("@DestinationTabId", action.DestinationTabId),

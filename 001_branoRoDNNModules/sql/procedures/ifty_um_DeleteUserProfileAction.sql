@@ -1,0 +1,1 @@
+DELETE FROM ifty_um_UserProfileActions WHERE PortalId = @PortalId;
