@@ -95,6 +95,55 @@ namespace Tests
         }
 
         [Fact]
+        public void PageListSavesANewRedirectOfAPage()
+        {
+            WebForm web = new WebForm().Get(PageList);
+            web.Post(new Dictionary<string, string> { { "ctr1$ctlTabs$ddlTabs", "6" }, { "__EVENTTARGET", "ctr1$ctlTabs$ddlTabs" } }, null);
+            web.Post(new Dictionary<string, string>(), "ctr1$btnAddNew");
+            string newRow = null;
+            foreach (string field in web.Fields().Keys)
+            {
+                if (field.EndsWith("$txtFriendlyUrl"))
+                {
+                    newRow = field;
+                }
+            }
+            web.Post(new Dictionary<string, string> { { newRow, "homes-for-sale" } }, "ctr1$btnSaveRedirects");
+            Assert.Equal("6", web.Fields()["ctr1$hdnTabId"]);
+            Assert.Contains("value=\"homes-for-sale\"", web.Page);
+            site.Run(() =>
+            {
+                SiteFixture.Request(SiteFixture.Site + "/Default.aspx?tabid=8");
+                bool saved = false;
+                foreach (branoRo.DNN.Modules.UrlMaster.Entities.TabRedirectInfo redirect in branoRo.DNN.Modules.UrlMaster.DataProvider.Instance().GetTab(6).TabRedirects)
+                {
+                    saved |= redirect.Url == "homes-for-sale" && redirect.HttpStatus == "301";
+                }
+                Assert.True(saved);
+            });
+        }
+
+        [Fact]
+        public void UninstallRemovesTheRewriterAndSendsTheFeedback()
+        {
+            Apply(new Dictionary<string, string>());
+            string uninstall = Options + "&mid=2&ctl=Uninstall";
+            new WebForm().Get(uninstall).Post(new Dictionary<string, string>(), "ctr2$btnRemoveConfiguration");
+            WaitForSite();
+            string config = WebConfig;
+            Assert.DoesNotContain("branoRo.DNN.Modules.UrlMaster.UrlRewriteModule", config);
+            Assert.DoesNotContain("name=\"branoRo.UrlMaster\"", config);
+            Assert.DoesNotContain("<moduleFriendlyUrl", config);
+            WebForm web = new WebForm().Get(uninstall).Post(new Dictionary<string, string> { { "ctr2$txtFeedback", "Moving to another host" }, { "ctr2$txtEmail", "admin@example.test" } }, "ctr2$btnSendFeedback");
+            Assert.Contains("Thanks for your feedback", web.Text);
+            string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(site.RunDirectory, "site/App_Data/Mail"))[0]);
+            Assert.Contains("Moving to another host", mail);
+            File.Copy(Path.Combine(SiteFixture.RepositoryRoot, "example/web.config"), Path.Combine(site.RunDirectory, "site/web.config.restore"));
+            File.WriteAllText(Path.Combine(site.RunDirectory, "site/web.config"), File.ReadAllText(Path.Combine(site.RunDirectory, "site/web.config.restore")).Replace("127.0.0.1,14330", "127.0.0.1,14331"));
+            WaitForSite();
+        }
+
+        [Fact]
         public void PageSearchHandlerAnswersTheMatchingPagesAsJson()
         {
             WebForm web = new WebForm().Get(SiteFixture.Site + "/DesktopModules/branoRo.UrlMaster/TabSingleSelectHandler.ashx?portalid=0&pager=search&page=1&pageSize=10&search=Us");
@@ -106,6 +155,15 @@ namespace Tests
         {
             WebForm web = new WebForm().Get(PageList + "&mid=1&ctl=LicenceDetails");
             Assert.Contains("No Licence file was found for the product", web.Text);
+            string licence = "<LicenceKey version=\"1.3\"><product name=\"branoRo.UrlMaster\" versionMajor=\"99\" versionMinor=\"0\" />"
+                + "<customerInfo><customerName>Example</customerName><customerEmail>admin@example.test</customerEmail></customerInfo>"
+                + "<registeredDomains><domain domainName=\"127.0.0.1\" /></registeredDomains><key>AAAA</key></LicenceKey>";
+            web.Get(PageList + "&mid=1&ctl=Licence").PostFile("ctr1$uplLicenseFile", "licence.xml", "text/xml", licence, "ctr1$btnUpload");
+            Assert.Equal(302, web.Status);
+            web.Get(new Uri(new Uri(SiteFixture.Site), web.Location).AbsoluteUri);
+            Assert.Contains("Example", web.Text);
+            Assert.DoesNotContain("Licenced|", web.Page);
+            Assert.Contains("Licence Error", web.Text);
         }
     }
 }

@@ -28,18 +28,22 @@ namespace Tests
         }
 
         /// <summary>
-        /// Posts the current page's form with the changed fields and the button (its name).
+        /// Posts the current page's form with the changed fields and the button (its name); a
+        /// control that posts back by itself is named in __EVENTTARGET instead.
         /// </summary>
         internal WebForm Post(Dictionary<string, string> changes, string button)
         {
             Dictionary<string, string> fields = Fields();
+            fields["__EVENTTARGET"] = "";
+            fields["__EVENTARGUMENT"] = "";
             foreach (KeyValuePair<string, string> change in changes)
             {
                 fields[change.Key] = change.Value;
             }
-            fields[button] = "x";
-            fields["__EVENTTARGET"] = "";
-            fields["__EVENTARGUMENT"] = "";
+            if (button != null)
+            {
+                fields[button] = "x";
+            }
             StringBuilder body = new StringBuilder();
             foreach (KeyValuePair<string, string> field in fields)
             {
@@ -50,6 +54,25 @@ namespace Tests
             }
             string action = HttpUtility.HtmlDecode(Regex.Match(Page, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
             return Send(new Uri(new Uri(Url), action).AbsoluteUri, Encoding.UTF8.GetBytes(body.ToString()), "application/x-www-form-urlencoded");
+        }
+
+        /// <summary>
+        /// Posts the current page's form as multipart/form-data, with a file in the file field.
+        /// </summary>
+        internal WebForm PostFile(string fileField, string fileName, string contentType, string content, string button)
+        {
+            Dictionary<string, string> fields = Fields();
+            fields[button] = "x";
+            string boundary = "----test" + Guid.NewGuid().ToString("N");
+            StringBuilder body = new StringBuilder();
+            foreach (KeyValuePair<string, string> field in fields)
+            {
+                body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + field.Key + "\"\r\n\r\n" + field.Value + "\r\n");
+            }
+            body.Append("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"" + fileName + "\"\r\nContent-Type: " + contentType + "\r\n\r\n" + content + "\r\n");
+            body.Append("--" + boundary + "--\r\n");
+            string action = HttpUtility.HtmlDecode(Regex.Match(Page, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+            return Send(new Uri(new Uri(Url), action).AbsoluteUri, Encoding.UTF8.GetBytes(body.ToString()), "multipart/form-data; boundary=" + boundary);
         }
 
         private WebForm Send(string url, byte[] body, string contentType)
