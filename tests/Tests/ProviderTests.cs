@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using branoRo.DNN.Modules.UrlMaster;
+using branoRo.DNN.Modules.UrlMaster.Entities;
+using DotNetNuke.Entities.Tabs;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The module providers (002-004) as UrlMaster runs them for the example site's Blog, Store
+    /// and Properties pages, and their settings controls in the provider settings screen.
+    /// </summary>
+    [Collection("site")]
+    public class ProviderTests
+    {
+        private readonly SiteFixture site;
+
+        public ProviderTests(SiteFixture site)
+        {
+            this.site = site;
+        }
+
+        internal static string FriendlyUrl(int tabId, string path)
+        {
+            SiteFixture.Request(SiteFixture.Site + "/Default.aspx?tabid=" + tabId);
+            List<string> messages;
+            return UrlMasterController.GetImprovedFriendlyUrl(new TabController().GetTab(tabId), path, "Default.aspx", "127.0.0.1:8081", false, UrlMasterController.GetCurrentSettings(false, true, 0), out messages);
+        }
+
+        internal static UrlAction Rewrite(string url)
+        {
+            SiteFixture.Request(url);
+            UrlAction result = new UrlAction("http://", "/", AppDomain.CurrentDomain.BaseDirectory);
+            result.BypassCachedDictionary = true;
+            Uri uri = new Uri(url);
+            List<string> messages;
+            UrlMasterController.ProcessTestRequest("GET", uri, result, System.Web.HttpUtility.ParseQueryString(uri.Query), UrlMasterController.GetCurrentSettings(false, true, 0), out messages);
+            result.DebugMessages.AddRange(messages);
+            return result;
+        }
+
+        [Fact]
+        public void BlogEntryUrlIsGeneratedRewrittenAndRedirectedTo()
+        {
+            site.Run(() =>
+            {
+                Assert.Equal(SiteFixture.Site + "/Blog/post/Hello-World.aspx", FriendlyUrl(4, "Default.aspx?TabId=4&EntryId=1"));
+                Assert.Equal("Default.aspx?TabId=4&EntryId=1", Rewrite(SiteFixture.Site + "/Blog/post/Hello-World.aspx").RewritePath);
+                UrlAction redirect = Rewrite(SiteFixture.Site + "/Default.aspx?tabid=4&EntryId=1");
+                Assert.Equal(UrlAction.ActionType.Redirect301, redirect.Action);
+                Assert.Equal(SiteFixture.Site + "/Blog/post/Hello-World.aspx", redirect.FinalUrl);
+            });
+        }
+
+        [Fact]
+        public void BlogUrlStylesNameBlogsCategoriesTagsAndDatedEntries()
+        {
+            site.Run(() =>
+            {
+                Assert.Equal(SiteFixture.Site + "/Blog/Johns-Notes.aspx", FriendlyUrl(4, "Default.aspx?TabId=4&BlogId=1"));
+                Assert.Equal(SiteFixture.Site + "/Blog/category/news.aspx", FriendlyUrl(4, "Default.aspx?TabId=4&catid=1"));
+                Assert.Equal(SiteFixture.Site + "/Blog/tag/seo.aspx", FriendlyUrl(4, "Default.aspx?TabId=4&tagid=1"));
+                // a change of the provider's settings restarts the site, which empties the cache
+                foreach (System.Collections.DictionaryEntry cached in System.Web.HttpRuntime.Cache)
+                {
+                    System.Web.HttpRuntime.Cache.Remove((string)cached.Key);
+                }
+                NameValueCollection attributes = new NameValueCollection();
+                attributes["postPath"] = "archive";
+                attributes["blogPostUrlStyle"] = "Date_Style";
+                var provider = new branoRo.DNN.Modules.BlogFriendlyUrlProvider.BlogModuleProvider("dated", attributes, 0);
+                string endingPageName = "Default.aspx";
+                bool useDnnPagePath;
+                List<string> messages = new List<string>();
+                FriendlyUrlOptions options = new FriendlyUrlOptions { PunctuationReplacement = "-", PageExtension = ".aspx" };
+                Assert.Equal("/archive/2026/02/20/Friendly-Urls-in-DNN", provider.ChangeFriendlyUrl(new TabController().GetTab(4), "/EntryId/2", options, "en-US", ref endingPageName, out useDnnPagePath, ref messages));
+            });
+        }
+
+        [Fact]
+        public void CatalookProductAndCategoryUrlsAreGeneratedRewrittenAndRedirectedTo()
+        {
+            site.Run(() =>
+            {
+                Assert.Equal(SiteFixture.Site + "/Store/Red-Shirt.aspx", FriendlyUrl(5, "Default.aspx?TabId=5&ProductId=1"));
+                Assert.Contains("productID=1", Rewrite(SiteFixture.Site + "/Store/Red-Shirt.aspx").RewritePath);
+                Assert.Equal(SiteFixture.Site + "/Store/Shirts.aspx", FriendlyUrl(5, "Default.aspx?TabId=5&CategoryId=1&Level=1"));
+                Assert.Contains("CategoryID=1&Level=1", Rewrite(SiteFixture.Site + "/Store/Shirts.aspx").RewritePath);
+                UrlAction redirect = Rewrite(SiteFixture.Site + "/Default.aspx?tabid=5&ProductId=2");
+                Assert.Equal(UrlAction.ActionType.Redirect301, redirect.Action);
+                Assert.Equal(SiteFixture.Site + "/Store/Blue-Shirt.aspx", redirect.FinalUrl);
+            });
+        }
+
+        [Fact]
+        public void PropertyAgentIsNotUsedWhileItsLicenceIsRefused()
+        {
+            site.Run(() =>
+            {
+                SiteFixture.Request(SiteFixture.Site + "/Default.aspx?tabid=6");
+                List<string> messages;
+                string url = UrlMasterController.GetImprovedFriendlyUrl(new TabController().GetTab(6), "Default.aspx?TabId=6&articleType=ArticleView&articleId=1", "Default.aspx", "127.0.0.1:8081", false, UrlMasterController.GetCurrentSettings(false, true, 0), out messages);
+                Assert.Equal(SiteFixture.Site + "/Properties/articleType/ArticleView/articleId/1.aspx", url);
+                Assert.Contains("branoRo PropertyAgent Friendly Url Provider is not used: its licence is refused for 127.0.0.1", messages);
+            });
+        }
+
+        [Theory]
+        [InlineData("branoRo.BlogFriendlyUrlProvider", "ctr1$Settings$txtPostPath", "entries", "postPath=\"entries\"")]
+        [InlineData("branoRo.CatalookUrlProvider", "ctr1$Settings$txtStartingProductId", "2", "startingProductId=\"2\"")]
+        [InlineData("branoRo.PropertyAgentFriendlyUrlProvider", "ctr1$Settings$txtUrlPath", "homes", "urlPath=\"homes\"")]
+        public void ProviderSettingsControlLoadsAndSavesIntoWebConfig(string provider, string field, string value, string attribute)
+        {
+            string screen = UrlMasterScreenTests.PageList + "&mid=1&ctl=ProviderSettings&name=" + provider;
+            WebForm web = new WebForm().Get(screen);
+            Assert.True(web.Fields().ContainsKey(field), web.Text);
+            web.Post(new Dictionary<string, string> { { field, value } }, "ctr1$btnSave");
+            UrlMasterScreenTests.WaitForSite();
+            string config = System.IO.File.ReadAllText(System.IO.Path.Combine(site.RunDirectory, "site/web.config"));
+            Assert.Contains(attribute, config);
+            Assert.Equal(value, new WebForm().Get(screen).Fields()[field]);
+        }
+    }
+}
