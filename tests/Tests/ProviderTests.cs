@@ -95,6 +95,34 @@ namespace Tests
         }
 
         [Fact]
+        public void CatalookStartingProductIdAndHiddenListParameterShapeProductUrls()
+        {
+            site.Run(() =>
+            {
+                SiteFixture.Request(SiteFixture.Site + "/Default.aspx?tabid=5");
+                foreach (System.Collections.DictionaryEntry cached in System.Web.HttpRuntime.Cache)
+                {
+                    System.Web.HttpRuntime.Cache.Remove((string)cached.Key);
+                }
+                NameValueCollection attributes = new NameValueCollection();
+                attributes["startingProductId"] = "2";
+                attributes["listParmToHide"] = "0";
+                var provider = new branoRo.DNN.Modules.CatalookUrlProvider.CatalookModuleProvider("store", attributes, 0);
+                TabInfo store = new TabController().GetTab(5);
+                FriendlyUrlOptions options = new FriendlyUrlOptions { PunctuationReplacement = "-", PageExtension = ".aspx" };
+                string endingPageName = "Default.aspx";
+                bool useDnnPagePath;
+                List<string> messages = new List<string>();
+                Assert.Equal("/ProductId/1", provider.ChangeFriendlyUrl(store, "/ProductId/1", options, "en-US", ref endingPageName, out useDnnPagePath, ref messages));
+                Assert.Equal("/Blue-Shirt", provider.ChangeFriendlyUrl(store, "/ProductId/2/List/0", options, "en-US", ref endingPageName, out useDnnPagePath, ref messages));
+                foreach (System.Collections.DictionaryEntry cached in System.Web.HttpRuntime.Cache)
+                {
+                    System.Web.HttpRuntime.Cache.Remove((string)cached.Key);
+                }
+            });
+        }
+
+        [Fact]
         public void PropertyAgentIsNotUsedWhileItsLicenceIsRefused()
         {
             site.Run(() =>

@@ -1,0 +1,52 @@
+using System;
+using branoRo.DNN.Modules.UrlMaster;
+using branoRo.DNN.Modules.UrlMaster.Entities;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// UrlMaster's data provider through the SQL Server stand-in: the 404 log's size limit and
+    /// paging.
+    /// </summary>
+    [Collection("site")]
+    public class DataTests
+    {
+        private readonly SiteFixture site;
+
+        public DataTests(SiteFixture site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void The404LogKeepsTheNewestEntriesAndIsReadPageByPage()
+        {
+            site.Run(() =>
+            {
+                SiteFixture.Request(SiteFixture.Site + "/Default.aspx?tabid=8");
+                DateTime start = new DateTime(2026, 5, 1, 10, 0, 0);
+                for (int i = 1; i <= 5; i++)
+                {
+                    Site404LogInfo entry = new Site404LogInfo(null);
+                    entry.Site404Id = Guid.NewGuid();
+                    entry.RequestDateTime = start.AddMinutes(i);
+                    entry.PortalId = 7;
+                    entry.Url = "http://127.0.0.1:8081/missing-" + i + ".aspx";
+                    DataProvider.Instance().Save404Log(entry, 3);
+                }
+                PagingInfo paging = new PagingInfo(1, 2);
+                Site404LogInfoCol first = UrlMasterController.GetSite404Logs(7, start, start.AddDays(1), ref paging);
+                Assert.Equal(3, paging.TotalRows);
+                Assert.Equal(2, paging.TotalPages);
+                Assert.Equal("http://127.0.0.1:8081/missing-5.aspx", first[0].Url);
+                Assert.Equal(2, first.Count);
+                paging = new PagingInfo(2, 2);
+                Site404LogInfoCol second = UrlMasterController.GetSite404Logs(7, start, start.AddDays(1), ref paging);
+                Assert.Equal("http://127.0.0.1:8081/missing-3.aspx", ((Site404LogInfo)Assert.Single(second)).Url);
+                paging = new PagingInfo(1, 2);
+                Assert.Empty(UrlMasterController.GetSite404Logs(7, start.AddDays(1), start.AddDays(2), ref paging));
+            });
+        }
+    }
+}
