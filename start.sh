@@ -38,9 +38,11 @@ for f in "${init[@]}"; do [ -f "$f" ] && existing+=("$f"); done
 
 dotnet stubs/SqlServer/bin/SqlServer.dll --port "$SQL_PORT" --db "$RUN/site.db" --init "${existing[@]}" --procedures "${procedures[@]}" &
 sql_pid=$!
-mono "$RUN/site/bin/WebHost.exe" --port "$WEB_PORT" --site "$RUN/site" &
+# the web host restarts the site after a change of web.config; should Mono end the process while
+# it does, it is started again
+(while true; do mono "$RUN/site/bin/WebHost.exe" --port "$WEB_PORT" --site "$RUN/site"; sleep 1; done) &
 web_pid=$!
-trap 'kill $sql_pid $web_pid 2>/dev/null' EXIT INT TERM
+trap 'kill $sql_pid $web_pid 2>/dev/null; pkill -P $web_pid 2>/dev/null' EXIT INT TERM
 
 base="http://127.0.0.1:$WEB_PORT/Default.aspx"
 for i in $(seq 1 60); do
