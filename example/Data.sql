@@ -22,9 +22,9 @@ INSERT INTO Tabs (TabID, TabOrder, PortalID, TabName, ParentId, Level, Title, Ta
   (6, 6, 0, 'Properties', NULL, 0, 'Properties', '//Properties'),
   (7, 7, 0, 'Admin', NULL, 0, 'Admin', '//Admin'),
   (8, 8, 0, 'Portal Urls', 7, 1, 'Portal Urls', '//Admin//PortalUrls'),
-  (9, 9, NULL, 'Host', NULL, 0, 'Host', '//Host'),
-  (10, 10, NULL, 'Friendly Url Settings', 9, 1, 'Friendly Url Settings', '//Host//FriendlyUrlSettings'),
-  (11, 11, NULL, 'Module Definitions', 9, 1, 'Module Definitions', '//Host//ModuleDefinitions');
+  (9, 9, -1, 'Host', NULL, 0, 'Host', '//Host'),
+  (10, 10, -1, 'Friendly Url Settings', 9, 1, 'Friendly Url Settings', '//Host//FriendlyUrlSettings'),
+  (11, 11, -1, 'Module Definitions', 9, 1, 'Module Definitions', '//Host//ModuleDefinitions');
 
 -- the UrlMaster module: its portal screen (page list) and its host screen (options)
 INSERT INTO DesktopModules VALUES (1, 'branoRo.UrlMaster', 'Portal Urls');

@@ -95,7 +95,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CatalookStartingProductIdAndHiddenListParameterShapeProductUrls()
+        public void CatalookStartingProductIdHiddenListParameterAndHiddenCategoryShapeProductUrls()
         {
             site.Run(() =>
             {
@@ -115,6 +115,9 @@ namespace Tests
                 List<string> messages = new List<string>();
                 Assert.Equal("/ProductId/1", provider.ChangeFriendlyUrl(store, "/ProductId/1", options, "en-US", ref endingPageName, out useDnnPagePath, ref messages));
                 Assert.Equal("/Blue-Shirt", provider.ChangeFriendlyUrl(store, "/ProductId/2/List/0", options, "en-US", ref endingPageName, out useDnnPagePath, ref messages));
+                attributes["hideCategoryForProducts"] = "true";
+                provider = new branoRo.DNN.Modules.CatalookUrlProvider.CatalookModuleProvider("store", attributes, 0);
+                Assert.Equal("/Blue-Shirt", provider.ChangeFriendlyUrl(store, "/ProductId/2/CategoryId/1/Level/a", options, "en-US", ref endingPageName, out useDnnPagePath, ref messages));
                 foreach (System.Collections.DictionaryEntry cached in System.Web.HttpRuntime.Cache)
                 {
                     System.Web.HttpRuntime.Cache.Remove((string)cached.Key);

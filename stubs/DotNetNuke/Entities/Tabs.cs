@@ -55,7 +55,7 @@ namespace DotNetNuke.Entities.Tabs
             TabInfo tab = new TabInfo();
             tab.TabID = Convert.ToInt32(reader["TabID"]);
             tab.TabOrder = Convert.ToInt32(reader["TabOrder"]);
-            tab.PortalID = reader["PortalID"] == DBNull.Value ? -1 : Convert.ToInt32(reader["PortalID"]);
+            tab.PortalID = Convert.ToInt32(reader["PortalID"]);
             tab.TabName = Convert.ToString(reader["TabName"]);
             tab.IsVisible = Convert.ToBoolean(reader["IsVisible"]);
             tab.ParentId = reader["ParentId"] == DBNull.Value ? -1 : Convert.ToInt32(reader["ParentId"]);
@@ -118,9 +118,7 @@ namespace DotNetNuke.Entities.Tabs
         /// </summary>
         public TabInfo GetTabByName(string tabName, int portalId)
         {
-            List<TabInfo> tabs = portalId == -1
-                ? ReadTabs("WHERE t.TabName = @TabName AND t.PortalID IS NULL", "@TabName", tabName)
-                : ReadTabs("WHERE t.TabName = @TabName AND t.PortalID = @PortalID", "@TabName", tabName, "@PortalID", portalId);
+            List<TabInfo> tabs = ReadTabs("WHERE t.TabName = @TabName AND t.PortalID = @PortalID", "@TabName", tabName, "@PortalID", portalId);
             return tabs.Count > 0 ? tabs[0] : null;
         }
 
