@@ -75,7 +75,26 @@ namespace Tests
             return Send(new Uri(new Uri(Url), action).AbsoluteUri, Encoding.UTF8.GetBytes(body.ToString()), "multipart/form-data; boundary=" + boundary);
         }
 
+        /// <summary>
+        /// A site that restarts after a change of web.config refuses connections for a few
+        /// seconds: the request is tried again, as a user would reload the page.
+        /// </summary>
         private WebForm Send(string url, byte[] body, string contentType)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    return SendOnce(url, body, contentType);
+                }
+                catch (WebException ex) when (ex.Status == WebExceptionStatus.ConnectFailure && attempt < 60)
+                {
+                    System.Threading.Thread.Sleep(500);
+                }
+            }
+        }
+
+        private WebForm SendOnce(string url, byte[] body, string contentType)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.CookieContainer = cookies;
