@@ -42,9 +42,14 @@ sql_pid=$!
 # it does, it is started again
 (while true; do mono "$RUN/site/bin/WebHost.exe" --port "$WEB_PORT" --site "$RUN/site"; sleep 1; done) &
 web_pid=$!
-trap 'kill $sql_pid $web_pid 2>/dev/null; pkill -P $web_pid 2>/dev/null' EXIT INT TERM
-
 base="http://127.0.0.1:$WEB_PORT/Default.aspx"
+# a web host that stops answering is ended, and the loop above starts it again
+(sleep 30; while sleep 10; do
+    curl -s -m 30 -o /dev/null "$base?tabid=1" || pkill -KILL -f "$RUN/site/bin/WebHost.exe"
+done) &
+watch_pid=$!
+trap 'kill $sql_pid $web_pid $watch_pid 2>/dev/null; pkill -P $web_pid 2>/dev/null; pkill -P $watch_pid 2>/dev/null' EXIT INT TERM
+
 for i in $(seq 1 60); do
     if curl -s -o /dev/null "$base?tabid=1"; then break; fi
     sleep 1

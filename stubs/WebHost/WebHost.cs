@@ -106,7 +106,9 @@ namespace WebHost
                 {
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(state => Process((HttpListenerContext)state), context);
+                // one request at a time: Mono's ASP.NET has been seen to corrupt its heap when
+                // requests overlap while pages are compiled
+                Process(context);
             }
         }
 

@@ -76,18 +76,20 @@ namespace Tests
         }
 
         /// <summary>
-        /// A site that restarts after a change of web.config refuses connections for a few
-        /// seconds: the request is tried again, as a user would reload the page.
+        /// A site that restarts (after a change of web.config, or when start.sh starts its web
+        /// host again) refuses or keeps connections for a while: the request is tried again, as a
+        /// user would reload the page, for up to two minutes.
         /// </summary>
         private WebForm Send(string url, byte[] body, string contentType)
         {
-            for (int attempt = 0; ; attempt++)
+            DateTime giveUp = DateTime.Now.AddMinutes(2);
+            while (true)
             {
                 try
                 {
                     return SendOnce(url, body, contentType);
                 }
-                catch (WebException ex) when (ex.Status == WebExceptionStatus.ConnectFailure && attempt < 60)
+                catch (WebException ex) when ((ex.Status == WebExceptionStatus.ConnectFailure || ex.Status == WebExceptionStatus.Timeout) && DateTime.Now < giveUp)
                 {
                     System.Threading.Thread.Sleep(500);
                 }
@@ -97,6 +99,7 @@ namespace Tests
         private WebForm SendOnce(string url, byte[] body, string contentType)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            request.Timeout = 40000;
             request.CookieContainer = cookies;
             request.AllowAutoRedirect = false;
             if (body != null)
