@@ -40,7 +40,7 @@ dotnet stubs/SqlServer/bin/SqlServer.dll --port "$SQL_PORT" --db "$RUN/site.db" 
 sql_pid=$!
 # the web host restarts the site after a change of web.config; should Mono end the process while
 # it does, it is started again
-(while true; do mono "$RUN/site/bin/WebHost.exe" --port "$WEB_PORT" --site "$RUN/site"; sleep 1; done) &
+(while true; do mono "$RUN/site/bin/WebHost.exe" --port "$WEB_PORT" --site "$RUN/site" || true; sleep 1; done) &
 web_pid=$!
 base="http://127.0.0.1:$WEB_PORT/Default.aspx"
 # a web host that stops answering is ended, and the loop above starts it again
