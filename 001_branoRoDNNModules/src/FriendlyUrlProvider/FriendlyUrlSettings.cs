@@ -76,7 +76,7 @@ namespace branoRo.DNN.Modules.UrlMaster.Entities
                 foreach (KeyValuePair<string, string> value in baseSettings._values)
                 {
                     _values[value.Key] = value.Value;
-                    _sources[value.Key] = baseSettings._sources[value.Key];
+                    _sources[value.Key] = baseSettings.GetSource(value.Key);
                 }
             }
             foreach (string key in portalProperties.Keys)

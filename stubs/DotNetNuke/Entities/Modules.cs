@@ -108,8 +108,9 @@ namespace DotNetNuke.Entities.Modules
     }
 
     /// <summary>
-    /// Base of a module's controls: the page (Default.aspx) sets the module it shows; the portal,
-    /// page, user and resource file follow from it as DNN sets them.
+    /// Base of a module's controls: the page (Default.aspx) sets the module it shows; the page,
+    /// user and resource file follow from it as DNN sets them, and the portal is that of the
+    /// requested alias, on a host page too.
     /// </summary>
     public class PortalModuleBase : System.Web.UI.UserControl
     {
@@ -130,7 +131,7 @@ namespace DotNetNuke.Entities.Modules
 
         public int PortalId
         {
-            get { return ModuleConfiguration == null ? PortalSettings.PortalId : ModuleConfiguration.PortalID; }
+            get { return PortalSettings.PortalId; }
         }
 
         public PortalSettings PortalSettings
