@@ -4,6 +4,7 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Services.Url.FriendlyUrl;
 using branoRo.DNN.Modules.UrlMaster.Entities;
+using branoRo.UrlMaster.Services.UrlRewrite;
 
 namespace branoRo.DNN.Modules.UrlMaster
 {
@@ -31,7 +32,9 @@ namespace branoRo.DNN.Modules.UrlMaster
         public override string FriendlyUrl(TabInfo tab, string path, string pageName, string portalAlias)
         {
             List<string> messages;
-            FriendlyUrlSettings settings = UrlMasterController.GetCurrentSettings(false, true, tab.PortalID);
+            // the settings of the alias's portal, which the rewriter reads this url back with
+            PortalAliasInfo alias = RewriteController.GetAliasForUrl(portalAlias);
+            FriendlyUrlSettings settings = UrlMasterController.GetCurrentSettings(false, true, alias == null ? tab.PortalID : alias.PortalID);
             return UrlMasterController.GetImprovedFriendlyUrl(tab, path.StartsWith("~/") ? path.Substring(2) : path, pageName, portalAlias, false, settings, out messages);
         }
     }
