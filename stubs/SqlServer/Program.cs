@@ -7,12 +7,14 @@
 //   SqlServer --port 14330 --db site.db [--init file.sql ...] [--procedures folder ...]
 //
 // --init runs the given SQL files against a new database (an existing one is replaced) before
-// listening.
+// listening; the text columns of the tables they make compare case-insensitively, as SQL Server's
+// default collation does.
 using System.Buffers.Binary;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn;
@@ -53,7 +55,10 @@ internal static class Program
             connection.Open();
             foreach (string file in init)
             {
-                using var command = new SqliteCommand(File.ReadAllText(file), connection);
+                // SQL Server's default collation compares text case-insensitively: so do the text
+                // columns of the tables made here
+                string sql = Regex.Replace(File.ReadAllText(file), @"CREATE TABLE[^;]*", table => Regex.Replace(table.Value, @"\bN?(VAR)?CHAR\b(\s*\([^)]*\))?|\bN?TEXT\b", "$0 COLLATE NOCASE", RegexOptions.IgnoreCase), RegexOptions.IgnoreCase);
+                using var command = new SqliteCommand(sql, connection);
                 command.ExecuteNonQuery();
             }
         }

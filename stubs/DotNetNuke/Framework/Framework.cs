@@ -41,13 +41,15 @@ namespace DotNetNuke.Framework
     /// <summary>
     /// The page that hosts the modules (Default.aspx): for "?tabid=N" it loads each module of the
     /// page with its view control, or for "&amp;mid=M&amp;ctl=KEY" module M with its control of
-    /// that key (ModuleControls table), into the page's ContentPane.
+    /// that key (ModuleControls table), into the page's ContentPane. The form posts back to the
+    /// url the page was requested under, friendly or not.
     /// </summary>
     public class CDefault : System.Web.UI.Page
     {
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
+            Form.Action = Request.RawUrl;
             PortalSettings portalSettings = PortalController.GetCurrentPortalSettings();
             Control pane = FindControl("ContentPane");
             if (portalSettings == null || pane == null)
