@@ -1,7 +1,8 @@
 // Stand-in for IIS (Debian's xsp4 does not run on Mono 6.8): serves an ASP.NET site folder on
 // 127.0.0.1. The site runs in its own application domain, created by
 // ApplicationHost.CreateApplicationHost, with an HttpListener loop inside it; when ASP.NET unloads
-// that domain (after a change to web.config) a new one is started.
+// that domain (after a change to web.config) the running request is answered first, then a new one
+// is started.
 //
 //   mono WebHost.exe --port 8080 --site folder      (WebHost.exe must also be in folder/bin)
 namespace WebHost
@@ -61,6 +62,7 @@ namespace WebHost
     /// </summary>
     public class Host : MarshalByRefObject
     {
+        private readonly object requestLock = new object();
         private HttpListener listener;
 
         public override object InitializeLifetimeService()
@@ -89,7 +91,15 @@ namespace WebHost
                     Thread.Sleep(250);
                 }
             }
-            AppDomain.CurrentDomain.DomainUnload += (sender, e) => listener.Close();
+            // the request that is running (the one that changed web.config) is finished and
+            // answered before the domain goes, as IIS lets it finish
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) =>
+            {
+                lock (requestLock)
+                {
+                    listener.Close();
+                }
+            };
             new Thread(Listen) { IsBackground = true }.Start();
         }
 
@@ -108,7 +118,10 @@ namespace WebHost
                 }
                 // one request at a time: Mono's ASP.NET has been seen to corrupt its heap when
                 // requests overlap while pages are compiled
-                Process(context);
+                lock (requestLock)
+                {
+                    Process(context);
+                }
             }
         }
 
