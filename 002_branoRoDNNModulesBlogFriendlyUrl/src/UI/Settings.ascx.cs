@@ -116,7 +116,7 @@ namespace branoRo.DNN.Modules.BlogFriendlyUrlProvider.UI
       }
 
 			//Default settings header
-		  lblHeader.Text = Localization.GetString("Header.Text");
+		  lblHeader.Text = Localization.GetString("Header.Text", LocalResourceFile);
 
 			//Blog Post Style
 			ddlBlogPostStyle.Items.Clear();
