@@ -139,15 +139,18 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("branoRo.BlogFriendlyUrlProvider", "ctr1$Settings$txtPostPath", "entries", "postPath=\"entries\"")]
-        [InlineData("branoRo.CatalookUrlProvider", "ctr1$Settings$txtStartingProductId", "2", "startingProductId=\"2\"")]
-        [InlineData("branoRo.PropertyAgentFriendlyUrlProvider", "ctr1$Settings$txtUrlPath", "homes", "urlPath=\"homes\"")]
-        public void ProviderSettingsControlLoadsAndSavesIntoWebConfig(string provider, string field, string value, string attribute)
+        [InlineData("branoRo.BlogFriendlyUrlProvider", "Choose the options you would like this module to apply to DNN Blog module pages on this DNN tab.", "Please submit this page as a new tab so that you are able to set these specific options.", "ctr1$Settings$txtPostPath", "entries", "postPath=\"entries\"")]
+        [InlineData("branoRo.CatalookUrlProvider", "Catalook URL Provider Options", "<no tab selected>", "ctr1$Settings$txtStartingProductId", "2", "startingProductId=\"2\"")]
+        [InlineData("branoRo.PropertyAgentFriendlyUrlProvider", "Property Agent Friendly Url Provider", "[None]", "ctr1$Settings$txtUrlPath", "homes", "urlPath=\"homes\"")]
+        public void ProviderSettingsControlLoadsAndSavesIntoWebConfig(string provider, string header, string noPage, string field, string value, string attribute)
         {
             string screen = UrlMasterScreenTests.PageList + "&mid=1&ctl=ProviderSettings&name=" + provider;
             WebForm web = new WebForm().Get(screen);
             Assert.True(web.Fields().ContainsKey(field), web.Text);
+            Assert.Contains(header, web.Text);
+            Assert.Contains(noPage, web.Text);
             web.Post(new Dictionary<string, string> { { field, value } }, "ctr1$btnSave");
+            Assert.True(web.Fields().ContainsKey(field), web.Text);
             UrlMasterScreenTests.WaitForSite();
             string config = System.IO.File.ReadAllText(System.IO.Path.Combine(site.RunDirectory, "site/web.config"));
             Assert.Contains(attribute, config);

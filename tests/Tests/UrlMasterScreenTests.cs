@@ -138,9 +138,68 @@ namespace Tests
             Assert.Contains("Thanks for your feedback", web.Text);
             string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(site.RunDirectory, "site/App_Data/Mail"))[0]);
             Assert.Contains("Moving to another host", mail);
-            File.Copy(Path.Combine(SiteFixture.RepositoryRoot, "example/web.config"), Path.Combine(site.RunDirectory, "site/web.config.restore"));
-            File.WriteAllText(Path.Combine(site.RunDirectory, "site/web.config"), File.ReadAllText(Path.Combine(site.RunDirectory, "site/web.config.restore")).Replace("127.0.0.1,14330", "127.0.0.1,14331"));
+            RestoreWebConfig();
+        }
+
+        /// <summary>
+        /// Puts the example's web.config back, as start.sh lays it out, and waits for the site to
+        /// restart.
+        /// </summary>
+        private void RestoreWebConfig()
+        {
+            File.WriteAllText(Path.Combine(site.RunDirectory, "site/web.config"), File.ReadAllText(Path.Combine(SiteFixture.RepositoryRoot, "example/web.config")).Replace("127.0.0.1,14330", "127.0.0.1,14331"));
             WaitForSite();
+        }
+
+        [Fact]
+        public void ApplyAndRevertAnswerWithTheirScreenAndTellWhichProviderIsSet()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Contains("The Url Master is set as your Friendly Url Provider", Apply(new Dictionary<string, string> { { "ctr2$txtDoNotRedirectRegex", "^$" + i } }).Text);
+            }
+            string notSet = "The Url Master is not set as your Friendly Url Provider: the current provider is the Standard DotNetNuke Friendly Url Provider";
+            Assert.Contains(notSet, new WebForm().Get(Options).Post(new Dictionary<string, string>(), "ctr2$btnRevert").Text);
+            WaitForSite();
+            Assert.Contains(notSet, new WebForm().Get(Options).Text);
+            RestoreWebConfig();
+        }
+
+        [Fact]
+        public void PortalSettingsAreUsedByShowGeneratedUrlAndTestRewrite()
+        {
+            Assert.Contains("Changes Saved", new WebForm().Get(PageList).Post(new Dictionary<string, string> { { "ctr1$txtReplaceSpaceWith", "_" } }, "ctr1$btnSave").Text);
+            WaitForSite();
+            WebForm web = new WebForm().Get(Options).Post(new Dictionary<string, string> { { "ctr2$ctlTestPages$ddlTabs", "3" } }, "ctr2$btnSeeExample");
+            Assert.Contains("http://127.0.0.1:8081/About_Us/Our_Team.aspx", web.Text);
+            Assert.Contains("http://localhost:8081/About_Us/Our_Team.aspx", web.Text);
+            web = new WebForm().Get(Options).Post(new Dictionary<string, string> { { "ctr2$txtTestRewrite", SiteFixture.Site + "/About_Us/Our_Team.aspx" } }, "ctr2$btnTestRewrite");
+            Assert.Contains("Rewrite Default.aspx?TabId=3 Page Our Team", web.Text);
+            RestoreWebConfig();
+        }
+
+        [Fact]
+        public void HostScreensOpenFromTheirFriendlyLinksAndPostBackThere()
+        {
+            new WebForm().Get(PageList).Post(new Dictionary<string, string> { { "ctr1$txtReplaceSpaceWith", "_" } }, "ctr1$btnSave");
+            WaitForSite();
+            Apply(new Dictionary<string, string> { { "ctr2$chkFriendlyAdminHostUrls", "on" } });
+            WebForm web = new WebForm().Get(Options);
+            Assert.Equal(SiteFixture.Site + "/Host/Friendly_Url_Settings.aspx", web.Location);
+            web.Get(web.Location);
+            string uninstall = System.Text.RegularExpressions.Regex.Match(web.Page, "href=\"([^\"]*/ctl/Uninstall/[^\"]*)\"").Groups[1].Value;
+            Assert.Equal(SiteFixture.Site + "/Host/Friendly_Url_Settings/ctl/Uninstall/mid/2.aspx", uninstall);
+            Assert.Contains("ctr2$btnRemoveConfiguration", new WebForm().Get(uninstall).Page);
+            web.Post(new Dictionary<string, string> { { "ctr2$txtTestRewrite", SiteFixture.Site + "/About_Us/Our_Team.aspx" } }, "ctr2$btnTestRewrite");
+            Assert.Equal(SiteFixture.Site + "/Host/Friendly_Url_Settings.aspx", web.Url);
+            Assert.Contains("Rewrite Default.aspx?TabId=3 Page Our Team", web.Text);
+            RestoreWebConfig();
+        }
+
+        [Fact]
+        public void ScreenOpensFromItsControlKeyInAnotherCase()
+        {
+            Assert.Contains("ctr2$btnRemoveConfiguration", new WebForm().Get(Options + "&mid=2&ctl=uninstall").Page);
         }
 
         [Fact]
