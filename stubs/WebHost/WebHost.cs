@@ -1,8 +1,9 @@
 // Stand-in for IIS (Debian's xsp4 does not run on Mono 6.8): serves an ASP.NET site folder on
 // 127.0.0.1. The site runs in its own application domain, created by
-// ApplicationHost.CreateApplicationHost, with an HttpListener loop inside it; when ASP.NET unloads
-// that domain (after a change to web.config) the running request is answered first, then a new one
-// is started.
+// ApplicationHost.CreateApplicationHost, with an HttpListener loop inside it. As IIS does, a change
+// to web.config restarts the site once the running request has been answered: the loop then stops
+// listening and unloads the domain, and a new one is started. (ASP.NET's own file watchers are off:
+// under Mono they unload the domain at once, in the middle of the request that wrote web.config.)
 //
 //   mono WebHost.exe --port 8080 --site folder      (WebHost.exe must also be in folder/bin)
 namespace WebHost
@@ -11,6 +12,7 @@ namespace WebHost
     using System.IO;
     using System.Net;
     using System.Threading;
+    using System.Web;
     using System.Web.Hosting;
 
     public static class Program
@@ -31,6 +33,7 @@ namespace WebHost
                 }
             }
             site = Path.GetFullPath(site);
+            Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "disabled");
             Console.WriteLine("Serving " + site + " on http://127.0.0.1:" + port + "/");
             while (true)
             {
@@ -62,7 +65,6 @@ namespace WebHost
     /// </summary>
     public class Host : MarshalByRefObject
     {
-        private readonly object requestLock = new object();
         private HttpListener listener;
 
         public override object InitializeLifetimeService()
@@ -91,26 +93,28 @@ namespace WebHost
                     Thread.Sleep(250);
                 }
             }
-            // the request that is running (the one that changed web.config) is finished and
-            // answered before the domain goes, as IIS lets it finish
-            AppDomain.CurrentDomain.DomainUnload += (sender, e) =>
-            {
-                lock (requestLock)
-                {
-                    listener.Close();
-                }
-            };
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => listener.Close();
             new Thread(Listen) { IsBackground = true }.Start();
         }
 
         private void Listen()
         {
+            string webConfig = Path.Combine(HttpRuntimeInfo.AppPath, "web.config");
+            DateTime written = File.GetLastWriteTimeUtc(webConfig);
             while (listener.IsListening)
             {
                 HttpListenerContext context;
                 try
                 {
-                    context = listener.GetContext();
+                    IAsyncResult next = listener.BeginGetContext(null, null);
+                    while (!next.AsyncWaitHandle.WaitOne(250) && File.GetLastWriteTimeUtc(webConfig) == written)
+                    {
+                    }
+                    if (File.GetLastWriteTimeUtc(webConfig) != written && !next.IsCompleted)
+                    {
+                        break;
+                    }
+                    context = listener.EndGetContext(next);
                 }
                 catch (Exception)
                 {
@@ -118,11 +122,14 @@ namespace WebHost
                 }
                 // one request at a time: Mono's ASP.NET has been seen to corrupt its heap when
                 // requests overlap while pages are compiled
-                lock (requestLock)
+                Process(context);
+                if (File.GetLastWriteTimeUtc(webConfig) != written)
                 {
-                    Process(context);
+                    break;
                 }
             }
+            listener.Close();
+            HttpRuntime.UnloadAppDomain();
         }
 
         private static void Process(HttpListenerContext context)
