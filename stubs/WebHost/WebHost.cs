@@ -106,6 +106,8 @@ namespace WebHost
                 HttpListenerContext context;
                 try
                 {
+                    // while it waits for a request, a web.config changed by hand restarts the
+                    // site too
                     IAsyncResult next = listener.BeginGetContext(null, null);
                     while (!next.AsyncWaitHandle.WaitOne(250) && File.GetLastWriteTimeUtc(webConfig) == written)
                     {
@@ -123,6 +125,7 @@ namespace WebHost
                 // one request at a time: Mono's ASP.NET has been seen to corrupt its heap when
                 // requests overlap while pages are compiled
                 Process(context);
+                // the request that changed web.config has been answered: the site restarts
                 if (File.GetLastWriteTimeUtc(webConfig) != written)
                 {
                     break;
