@@ -52,14 +52,13 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
 
         /// <summary>
         /// Reads provider settings from the configuration attributes. A missing or unparsable
-        /// number leaves its field at 0. For noDnnPagePathTabId, TryParse overwrites the -1
-        /// initializer with 0, so an absent setting becomes 0 rather than -1.
+        /// number leaves its field at 0, but noDnnPagePathTabId then stays -1 (no tab).
         /// </summary>
         public CatalookModuleProvider(string name, NameValueCollection attributes, int portalId)
             : base(name, attributes, portalId)
         {
             string noDnnPagePathTabId = attributes["noDnnPagePathTabId"];
-            int.TryParse(noDnnPagePathTabId, out _noDnnPagePathTabId);
+            if (!int.TryParse(noDnnPagePathTabId, out _noDnnPagePathTabId)) _noDnnPagePathTabId = -1;
 
             _urlPath = attributes["urlPath"];
 

@@ -65,9 +65,13 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
                 string newItemKey = FriendlyUrlInfo.GetItemKey(itemId, itemType, cultureCode);
                 // Guards against a duplicate key, since Hashtable.Add throws when the key already
                 // exists.
-                if (!friendlyUrlIndex.ContainsKey(newItemKey))
+                // The cached index is shared by the portal's requests, so writers take turns.
+                lock (friendlyUrlIndex)
                 {
-                    friendlyUrlIndex.Add(newItemKey, itemUrl);
+                    if (!friendlyUrlIndex.ContainsKey(newItemKey))
+                    {
+                        friendlyUrlIndex.Add(newItemKey, itemUrl);
+                    }
                 }
                 // The query string index is fetched so both tables can be stored together; it is
                 // not changed on this path.
@@ -87,8 +91,11 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
                     Hashtable queryStringIndex = GetQueryStringIndex(portalId, provider, options, clOptions, false);
                     // A fresh parent map is passed in, so parent-category paths are not prefixed
                     // onto a single item added here.
-                    AddFriendlyUrlToIndexes(portalId, friendlyUrl, provider, clOptions, options, ref friendlyUrlIndex,
-                        ref queryStringIndex, ref categoryParents);
+                    lock (friendlyUrlIndex)
+                    {
+                        AddFriendlyUrlToIndexes(portalId, friendlyUrl, provider, clOptions, options, ref friendlyUrlIndex,
+                            ref queryStringIndex, ref categoryParents);
+                    }
                     // The returned URL is rebuilt without the duplicate suffix that
                     // AddFriendlyUrlToIndexes may have added to the indexed value.
                     itemUrl = MakeItemFriendlyUrl(friendlyUrl, provider, options, clOptions);
@@ -247,8 +254,8 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
         /// <summary>
         /// Adds qsKey to the query string index under a key that no page name in the portal or the
         /// host (portal -1) already uses. qsKey is updated to the key that was actually used, and
-        /// suffix returns the text that was appended. On a conflict it tries "-culture" first, then
-        /// "-furlKey", then a growing numeric tail. With addSuffixIfDuplicateFound set to false, a
+        /// suffix returns all the text that was appended. On a conflict it adds "-culture" first,
+        /// then "-furlKey", then a numeric tail. With addSuffixIfDuplicateFound set to false, a
         /// conflict leaves the entry unadded after a single pass.
         /// </summary>
         private static void AddUniqueUrlToQueryStringIndex(string furlKey, ref string qsKey, string qsValue, int portalId, string cultureCode, 
@@ -302,16 +309,15 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
                     else if (!alreadyDidIdSuffix)
                     {
                         alreadyDidIdSuffix = true;
-                        suffix = options.PunctuationReplacement + furlKey;
-                        qsKey = qsKey + suffix.ToLower();
+                        suffix = suffix + options.PunctuationReplacement + furlKey;
+                        qsKey = qsKey + (options.PunctuationReplacement + furlKey).ToLower();
                     }
                     else
                     {
-                        // From the third conflict on, the suffix keeps growing and is appended
-                        // again to an already suffixed key. Because idx never changes, the same
-                        // digit is added each time.
+                        // From the third conflict on, the key and the suffix grow by the same
+                        // digit each time, because idx never changes.
                         suffix = suffix + idx.ToString();
-                        qsKey = qsKey + suffix.ToLower();
+                        qsKey = qsKey + idx.ToString();
                     }
                 }
             } while (conflictFound && addSuffixIfDuplicateFound != false);

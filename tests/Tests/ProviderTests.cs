@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data.SqlClient;
 using branoRo.DNN.Modules.UrlMaster;
 using branoRo.DNN.Modules.UrlMaster.Entities;
 using DotNetNuke.Entities.Tabs;
@@ -122,6 +123,63 @@ namespace Tests
                 {
                     System.Web.HttpRuntime.Cache.Remove((string)cached.Key);
                 }
+            });
+        }
+
+        /// <summary>
+        /// Runs SQL on the site's database (test data of the Catalook tables).
+        /// </summary>
+        private static void Execute(string sql, params object[] namesAndValues)
+        {
+            using (SqlConnection connection = new SqlConnection(DotNetNuke.Data.DataProvider.Instance().ConnectionString))
+            using (SqlCommand command = new SqlCommand(sql, connection))
+            {
+                for (int i = 0; i < namesAndValues.Length; i += 2)
+                {
+                    command.Parameters.AddWithValue((string)namesAndValues[i], namesAndValues[i + 1]);
+                }
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void CatalookProductWhoseUrlClashesTwiceKeepsBothSuffixesInItsLink()
+        {
+            site.Run(() =>
+            {
+                SiteFixture.Request(SiteFixture.Site + "/Default.aspx?tabid=5");
+                // "Home" clashes with the Home page, then "Home-en-US" with the product before it
+                Execute("INSERT INTO CAT_Products VALUES (@Id, 0, 1, @Name, '', '', '')", "@Id", 3, "@Name", "Home en US");
+                Execute("INSERT INTO CAT_Products VALUES (@Id, 0, 1, @Name, '', '', '')", "@Id", 4, "@Name", "Home");
+                try
+                {
+                    foreach (System.Collections.DictionaryEntry cached in System.Web.HttpRuntime.Cache)
+                    {
+                        System.Web.HttpRuntime.Cache.Remove((string)cached.Key);
+                    }
+                    Assert.Equal(SiteFixture.Site + "/Store/Home-en-US-p4-en-US.aspx", FriendlyUrl(5, "Default.aspx?TabId=5&ProductId=4"));
+                    Assert.Contains("productID=4", Rewrite(SiteFixture.Site + "/Store/Home-en-US-p4-en-US.aspx").RewritePath);
+                }
+                finally
+                {
+                    Execute("DELETE FROM CAT_Products WHERE ProductID > @Id", "@Id", 2);
+                    foreach (System.Collections.DictionaryEntry cached in System.Web.HttpRuntime.Cache)
+                    {
+                        System.Web.HttpRuntime.Cache.Remove((string)cached.Key);
+                    }
+                }
+            });
+        }
+
+        [Fact]
+        public void PropertyAgentWithoutANoPagePathTabAlwaysUsesThePagePath()
+        {
+            site.Run(() =>
+            {
+                SiteFixture.Request(SiteFixture.Site + "/Default.aspx?tabid=6");
+                var provider = new branoRo.PropertyAgent.ModuleFriendlyUrlProvider.PropertyAgentModuleProvider("homes", new NameValueCollection(), 0);
+                Assert.True(provider.AlwaysUsesDnnPagePath(0));
             });
         }
 

@@ -108,9 +108,12 @@ namespace Tests
                     newRow = field;
                 }
             }
-            web.Post(new Dictionary<string, string> { { newRow, "homes-for-sale" } }, "ctr1$btnSaveRedirects");
+            Assert.Contains("id=\"ctr1_lblIsHidden\">False<", web.Page);
+            // "Page and Child pages", an option of a top-level page, is shown as it was saved
+            web.Post(new Dictionary<string, string> { { newRow, "homes-for-sale" }, { newRow.Replace("txtFriendlyUrl", "optCustomPortalAliasUsage"), "1" } }, "ctr1$btnSaveRedirects");
             Assert.Equal("6", web.Fields()["ctr1$hdnTabId"]);
             Assert.Contains("value=\"homes-for-sale\"", web.Page);
+            Assert.Matches("optCustomPortalAliasUsage\" value=\"1\" checked=\"checked\"", web.Page);
             site.Run(() =>
             {
                 SiteFixture.Request(SiteFixture.Site + "/Default.aspx?tabid=8");
@@ -134,11 +137,52 @@ namespace Tests
             Assert.DoesNotContain("branoRo.DNN.Modules.UrlMaster.UrlRewriteModule", config);
             Assert.DoesNotContain("name=\"branoRo.UrlMaster\"", config);
             Assert.DoesNotContain("<moduleFriendlyUrl", config);
-            WebForm web = new WebForm().Get(uninstall).Post(new Dictionary<string, string> { { "ctr2$txtFeedback", "Moving to another host" }, { "ctr2$txtEmail", "admin@example.test" } }, "ctr2$btnSendFeedback");
+            WebForm web = new WebForm().Get(uninstall).Post(new Dictionary<string, string> { { "ctr2$txtFeedback", "Moving to another host" }, { "ctr2$txtEmail", "not an address" } }, "ctr2$btnSendFeedback");
+            Assert.Contains("Looks like there was a problem", web.Text);
+            web = new WebForm().Get(uninstall).Post(new Dictionary<string, string> { { "ctr2$txtFeedback", "Moving to another host" }, { "ctr2$txtEmail", "admin@example.test" } }, "ctr2$btnSendFeedback");
             Assert.Contains("Thanks for your feedback", web.Text);
             string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(site.RunDirectory, "site/App_Data/Mail"))[0]);
             Assert.Contains("Moving to another host", mail);
             RestoreWebConfig();
+        }
+
+        [Fact]
+        public void PageListAddsAndRemovesAPageAsAWholeEntryOfThePathList()
+        {
+            // the list of pages not redirected holds a page of another path that ends in "/Home"
+            File.WriteAllText(Path.Combine(site.RunDirectory, "site/web.config"), File.ReadAllText(Path.Combine(SiteFixture.RepositoryRoot, "example/web.config")).Replace("127.0.0.1,14330", "127.0.0.1,14331").Replace("log404s=\"true\"", "log404s=\"true\" doNotRedirect=\"/Archive/Home;\""));
+            WaitForSite();
+            // the page list opens on Home
+            new WebForm().Get(PageList).Post(new Dictionary<string, string> { { "ctr1$optAllowRedirect", "False" } }, "ctr1$btnSave");
+            WaitForSite();
+            Assert.Matches("<portal portalId=\"0\"[^>]* doNotRedirect=\"/Archive/Home;/Home;\"", WebConfig);
+            new WebForm().Get(PageList).Post(new Dictionary<string, string> { { "ctr1$optAllowRedirect", "True" } }, "ctr1$btnSave");
+            WaitForSite();
+            Assert.Matches("<portal portalId=\"0\"[^>]* doNotRedirect=\"/Archive/Home;\"", WebConfig);
+            RestoreWebConfig();
+        }
+
+        [Fact]
+        public void PageListSavesTheUserActionAndTheProviderPagesLastChosen()
+        {
+            string allTabs = "value=\"AllTabs\" checked=\"checked\"";
+            new WebForm().Get(PageList).Post(new Dictionary<string, string> { { "ctr1$optUserProfileAction", "AllTabs" }, { "ctr1$txtUserProfileParameterName", "user" } }, "ctr1$btnSave");
+            WaitForSite();
+            WebForm web = new WebForm().Get(PageList);
+            Assert.Contains(allTabs, web.Page);
+            // none, then another page shown, then all pages again; the Blog provider on pages 4 and 1
+            web.Post(new Dictionary<string, string> { { "ctr1$optUserProfileAction", "NoTabs" }, { "ctr1$ctlTabs$ddlTabs", "2" }, { "__EVENTTARGET", "ctr1$ctlTabs$ddlTabs" } }, null);
+            web.Post(new Dictionary<string, string> { { "ctr1$optUserProfileAction", "AllTabs" }, { "ctr1$rptProviders$ctl01$hdnTabs", "4,1" } }, "ctr1$btnSave");
+            WaitForSite();
+            web = new WebForm().Get(PageList);
+            Assert.Contains(allTabs, web.Page);
+            Assert.Equal("4,1", web.Fields()["ctr1$rptProviders$ctl01$hdnTabs"]);
+            // page 1 taken off the Blog provider's pages, and the user action off
+            web.Post(new Dictionary<string, string> { { "ctr1$optUserProfileAction", "NoTabs" }, { "ctr1$rptProviders$ctl01$hdnTabs", "4" } }, "ctr1$btnSave");
+            WaitForSite();
+            web = new WebForm().Get(PageList);
+            Assert.Equal("4", web.Fields()["ctr1$rptProviders$ctl01$hdnTabs"]);
+            Assert.DoesNotContain(allTabs, web.Page);
         }
 
         /// <summary>

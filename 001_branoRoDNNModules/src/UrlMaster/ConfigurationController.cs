@@ -56,9 +56,8 @@ namespace branoRo.DNN.Modules.UrlMaster
 		//  a Friendly URL Provider and/or UrlRewriter
 		public void ReadInConfig() 
 		{
-				// This opens the per-user executable configuration, not the web.config read and
-				// written by the other methods.
-				System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
+				// The application's web.config, the file read and written by the other methods.
+				System.Configuration.Configuration config = System.Web.Configuration.WebConfigurationManager.OpenWebConfiguration("~");
 
 				ConfigurationSectionGroup dnnSection = config.SectionGroups["dotnetnuke"];
 				if (dnnSection is not null)
@@ -84,13 +83,13 @@ namespace branoRo.DNN.Modules.UrlMaster
 
 					ConfigurationSection systemSectionHttpModules;
 					System.Web.Configuration.HttpModulesSection systemSectionHttpModulesHttpModules;
-					if (systemSection is not null)
+					if (systemSection is not null && systemSection.Sections["httpModules"] is not null)
 					{
 						systemSectionHttpModules = systemSection.Sections["httpModules"];
 						systemSectionHttpModulesHttpModules = (System.Web.Configuration.HttpModulesSection)systemSectionHttpModules;
 
-						// _isUrlRewriter is only reset when a system.web group exists; otherwise
-						// it keeps its earlier value.
+						// _isUrlRewriter is only reset when a system.web group with an httpModules
+						// section exists; otherwise it keeps its earlier value.
 						_isUrlRewriter = false;
 						System.Web.Configuration.HttpModuleAction httpModuleAction;
 						foreach (System.Web.Configuration.HttpModuleAction tempLoopVar_httpModuleAction in systemSectionHttpModulesHttpModules.Modules)
@@ -428,12 +427,13 @@ namespace branoRo.DNN.Modules.UrlMaster
 						}
 					}
 
-					//  update url master provider node
+					//  update url master provider node (none to remove or update when removing all and
+					//  it is already gone)
 					if ((removeAll) && (urlMasterFriendlyUrlProvider is not null))
 					{
 						providersNode.RemoveChild(urlMasterFriendlyUrlProvider);
 					}
-					else
+					else if (!removeAll)
 					{
 						WriteUrlMasterProviderSettings(settings, urlMasterFriendlyUrlProvider, configFile);
 					}
@@ -1166,11 +1166,13 @@ namespace branoRo.DNN.Modules.UrlMaster
 			XmlAttribute typeAttribute;
 			if ((providerNode is null))
 			{
-				// A new provider node gets empty name and type attributes, and nothing here fills
-				// them in.
+				// A new provider node gets the provider's name and type ("Type, Assembly"), as
+				// the providers are read back from it.
 				providerNode = configFile.CreateElement("add");
 				nameAttribute = configFile.CreateAttribute("name");
 				typeAttribute = configFile.CreateAttribute("type");
+				nameAttribute.Value = provider.Name;
+				typeAttribute.Value = provider.GetType().FullName + ", " + provider.GetType().Assembly.GetName().Name;
 				providerNode.Attributes.Append(nameAttribute);
 				providerNode.Attributes.Append(typeAttribute);
 				moduleProviderSection.AppendChild(providerNode);

@@ -18,7 +18,7 @@ namespace branoRo.DNN.Modules.UrlMaster
 
 		/// <summary>
 		/// Null recipients throw an exception. An empty array sends nothing and still returns true.
-		/// Each address gets its own separate message.
+		/// Each address gets its own separate message; false when a send answers with an error.
 		/// </summary>
 		internal static bool SendEmail(string[] toEmail, string fromEmail, string localResourceFile, string message)
 		{
@@ -61,11 +61,16 @@ namespace branoRo.DNN.Modules.UrlMaster
 			string msgBody = @"<html><head>" + EmailHeader + "</head><body>" + EmailIntro + EmailBody + EmailFooter + "</body></html>";
 
 
+			bool sent = true;
 			foreach (string Email in toEmail)
 			{
-				Mail.SendMail(fromEmail, Email, "", EmailSubject, msgBody, "", "HTML", "", "", "", "");
+				// SendMail answers with the error's text, or an empty string when the mail went.
+				if (!string.IsNullOrEmpty(Mail.SendMail(fromEmail, Email, "", EmailSubject, msgBody, "", "HTML", "", "", "", "")))
+				{
+					sent = false;
+				}
 			}
-			return true;
+			return sent;
 		}
 
 

@@ -185,9 +185,9 @@ namespace branoRo.DNN.Modules.UrlMaster
 
                         count++;
                         total++;
-                        // On a fresh build the selected tab is looked for in every page. From the
-                        // cache it is only looked for in the requested page.
-                        if (selTabId == tab.TabID) 
+                        // The selected tab is found only on the requested page, as it is from
+                        // the cache below.
+                        if (selTabId == tab.TabID && pageno == page) 
                         {
                             selTabIdFound = true;
                         }

@@ -20,6 +20,7 @@ namespace branoRo.DNN.Modules.UrlMaster {
     using System.Reflection;
     using System.Runtime.Serialization;
     using System.Text;
+    using System.Text.RegularExpressions;
     using System.Web;
     using System.Web.SessionState;
     using System.Web.UI;
@@ -864,7 +865,7 @@ namespace branoRo.DNN.Modules.UrlMaster {
 
             string lrf = module.LocalResourceFile;
             lblFriendlyUrlSettingsTabHdr.Text = GetResourceString(lrf, "FriendlyUrlSettingsTabHdr.Text", "Page Urls");
-            lblPerformanceSettingsTabHdr.Text = GetResourceString(lrf, "PerformanceSettingsTabHdr.Text", "404 / Error Pages");
+            lblPerformanceSettingsTabHdr.Text = GetResourceString(lrf, "PerformanceSettingsTabHdr.Text", "Performance Settings");
             lblAdvancedSettingsTabHdr.Text = GetResourceString(lrf, "AdvancedSettingsTabHdr.Text", "Advanced Settings");
             lblTestUrlsTabHdr.Text = GetResourceString(lrf, "TestUrlsTabHdr.Text", "Test Url Settings");
             lblRegexSettingsTabHdr.Text = GetResourceString(lrf, "RegexSettingsTabHdr.Text", "Regex Settings");
@@ -1027,8 +1028,9 @@ namespace branoRo.DNN.Modules.UrlMaster {
                 {
                     strTabIds = providerIdTabIds[name].Split(',');
                     int tabId;
-                    // Tab ids are merged into the existing list: ids that do not parse or are
-                    // below 0 are skipped, and none are removed.
+                    // The row's ids replace the list: ids that do not parse or are below 0 are
+                    // skipped, and an empty row leaves the provider on all pages.
+                    mfup.TabIds.Clear();
                     foreach (string str in strTabIds)
                     {
                         if (int.TryParse(str, out tabId))
@@ -1181,6 +1183,8 @@ namespace branoRo.DNN.Modules.UrlMaster {
                     case UserProfileAction.PageUsage.AllTabs:
                     case UserProfileAction.PageUsage.ThisTab:
                         {
+                            // A "none" chosen earlier and not saved is taken back.
+                            upa.MarkedDelete = false;
                             if (pageUsage == UserProfileAction.PageUsage.ThisTab)
                             {
                                 upa.DestinationTabId = ctlUserProfileTab.TabId;
@@ -1234,7 +1238,7 @@ namespace branoRo.DNN.Modules.UrlMaster {
             HiddenField hdnTabId = (HiddenField)GetControl(container, "hdnTabId");
             hdnTabId.Value = tab.TabID.ToString();
             Label lblIsHidden = (Label)GetControl(container, "lblIsHidden");
-            if (tab.IsVisible)
+            if (!tab.IsVisible)
             {
                 lblIsHidden.Text = trueStr;
             }
@@ -2135,7 +2139,8 @@ namespace branoRo.DNN.Modules.UrlMaster {
         /// <summary>
         /// Removes a tab path from a ';'-terminated path list, in both its stored and its
         /// "//"-collapsed form. Example: "//Home;//About;" without "//Home" becomes "//About;".
-        /// Null or empty lists are returned unchanged.
+        /// Only whole entries go: "/About/Home;" keeps its "/Home;". Null or empty lists are
+        /// returned unchanged.
         /// </summary>
         private static string RemovePathFromSetting(TabInfo tab, string settingTabPathList)
         {
@@ -2149,16 +2154,17 @@ namespace branoRo.DNN.Modules.UrlMaster {
                 {
                     settingTabPathList += ";";
                 }
-                settingTabPathList = settingTabPathList.Replace(path, "");
-                settingTabPathList = settingTabPathList.Replace(pathSlashFixed, "");
+                settingTabPathList = Regex.Replace(settingTabPathList, "(?<=^|;)" + Regex.Escape(path), "");
+                settingTabPathList = Regex.Replace(settingTabPathList, "(?<=^|;)" + Regex.Escape(pathSlashFixed), "");
             }
             return settingTabPathList;
         }
 
         /// <summary>
         /// Adds a tab path to a ';'-terminated list in its collapsed form and returns the list.
-        /// Null becomes "", so "" plus tab path "//Home" gives "/Home;". A path already present in
-        /// collapsed form is not added twice.
+        /// Null becomes "", so "" plus tab path "//Home" gives "/Home;". The path's stored form is
+        /// taken out, and a path already present in collapsed form, as a whole entry, is not added
+        /// twice.
         /// </summary>
         private static string AddPathToSetting(TabInfo tab, string settingTabPathList)
         {
@@ -2175,9 +2181,9 @@ namespace branoRo.DNN.Modules.UrlMaster {
             }
             if (settingTabPathList.Length > 0)
             {
-                settingTabPathList.Replace(path, "");
+                settingTabPathList = Regex.Replace(settingTabPathList, "(?<=^|;)" + Regex.Escape(path), "");
             }
-            if (!settingTabPathList.Contains(pathSlashFixed))
+            if (!Regex.IsMatch(settingTabPathList, "(?<=^|;)" + Regex.Escape(pathSlashFixed)))
             {
                 settingTabPathList += pathSlashFixed;
             }
@@ -3161,8 +3167,11 @@ namespace branoRo.DNN.Modules.UrlMaster {
             CheckBox chkFriendlyAdminHostUrls = (CheckBox)GetControl(container, "chkFriendlyAdminHostUrls");
             settings.FriendlyAdminHostUrls = chkFriendlyAdminHostUrls.Checked;
             TextBox txtPageListSize = (TextBox)GetControl(container, "txtPageListSize");
-            int pageListSize = 20;
-            Int32.TryParse(txtPageListSize.Text, out pageListSize);
+            int pageListSize;
+            if (!Int32.TryParse(txtPageListSize.Text, out pageListSize))
+            {
+                pageListSize = 20;
+            }
             settings.PageListSize = pageListSize;
             CheckBox chkPortalAdminsFullPermissions = (CheckBox)GetControl(container, "chkPortalAdminsFullPermissions");
             settings.PortalAdminsFullPermissions = chkPortalAdminsFullPermissions.Checked;
@@ -3463,7 +3472,7 @@ namespace branoRo.DNN.Modules.UrlMaster {
             if (s == null)
             {
                 s = defaultValue.ToString();
-                module.Settings.Add(settingName, defaultValue);
+                module.Settings.Add(settingName, s);
             }
             // A stored value that is neither "True" nor "False" returns false, because TryParse
             // overwrites r.

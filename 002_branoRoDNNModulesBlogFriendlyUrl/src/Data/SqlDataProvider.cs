@@ -242,12 +242,14 @@ namespace branoRo.DNN.Modules.BlogFriendlyUrlProvider.Data
 
             while (dr.Read())
             {
-                // Unlike the tab query, this loop has no DBNull checks. A NULL in any of these
-                // columns makes the cast throw.
+                // As in the tab query, a NULL name, title or user name becomes "".
                 int blogId = (int)dr["BlogId"];
-                string blogName = (string)dr["DisplayName"];
-                string title = (string)dr["Title"];
-                string username = (string)dr["username"];
+                string blogName = "";
+                if (Convert.IsDBNull(dr["DisplayName"]) == false) blogName = (string)dr["DisplayName"];
+                string title = "";
+                if (Convert.IsDBNull(dr["Title"]) == false) title = (string)dr["Title"];
+                string username = "";
+                if (Convert.IsDBNull(dr["username"]) == false) username = (string)dr["username"];
 
                 BlogInfo bi = new BlogInfo();
                 bi.BlogId = blogId;

@@ -241,10 +241,12 @@ namespace branoRo.DNN.Modules.BlogFriendlyUrlProvider.UI
 
 				string strStartingEntryId = txtStartingEntryId.Text;
 				int startingEntryId = 0;
-				// An empty or non-numeric box fails the parse and leaves StartingEntryId at its
-				// current value, so clearing the box does not reset it.
+				// A non-numeric box fails the parse and leaves StartingEntryId at its current value;
+				// an empty box resets it to none (0), as LoadSettings shows none.
 				if (Int32.TryParse(strStartingEntryId, out startingEntryId))
 					blogProvider.StartingEntryId = startingEntryId;
+				else if (strStartingEntryId.Trim().Length == 0)
+					blogProvider.StartingEntryId = 0;
 
 				//Store No Page Path Tab ID
 				string StartingPagePathTabId = ddlNoDnnPagePathTab.SelectedValue;

@@ -185,12 +185,18 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses {
                 return mKey;
 
             }
-            // Writes the string straight into the key property. This fails if that property is not
-            // a string type, for example a Guid or int.
+            // Writes the key into the key property as that property's type: a Guid is parsed, and
+            // another type (an int) is converted from the key without its prefix, as SetKeyValue
+            // writes it.
             set {
                 mKey = value;
                 PropertyInfo pi = GetPropertyInfo(mKeyPropertyName);
-                pi.SetValue(this, value, null);
+                object rawVal = value;
+                if (pi.PropertyType == typeof(Guid))
+                    rawVal = new Guid(value);
+                else if (pi.PropertyType != typeof(string))
+                    rawVal = Convert.ChangeType(StripKeyPrefix(value), pi.PropertyType);
+                pi.SetValue(this, rawVal, null);
             }
         }
 
@@ -383,9 +389,8 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses {
         /// <param name="isKeyProperty">Value indicating if the valyue is for the key property (triggering the KeyUpdated event)</param>
         /// <returns>True if new object is different from the old.</returns>
         protected bool CheckIsDifferent(object oldValue, object newValue, bool isKeyProperty = false) {
-            // This is reference comparison on object. Two equal strings held in separate instances
-            // count as different.
-            if (oldValue != newValue) {
+            // Compared by value, so two equal strings held in separate instances are no change.
+            if (!object.Equals(oldValue, newValue)) {
                 if (!mIsLoading) {
                     this.IsDirty = true;
                     if (isKeyProperty)
@@ -449,10 +454,12 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses {
             }
             // If the object is new and the key value is empty, generate a new Guid value for the key value
 
-            if (mIsNew & isNull)
+            if (mIsNew & isNull) {
                 if (mKey.Length == 0) {
                     this.mKey = System.Guid.NewGuid().ToString();
                 }
+            } else if (isNull)
+                this.mKey = "";
 
 
         }

@@ -134,10 +134,16 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses
 
 		#region Remove items
 
+		/// <summary>
+		/// A key that is not in the collection removes nothing.
+		/// </summary>
 		public void Remove(string key)
 		{
-			int index = Convert.ToInt32(mKeys[key]);
-			this.RemoveAt(index);
+			if (mKeys.Contains(key))
+			{
+				int index = Convert.ToInt32(mKeys[key]);
+				this.RemoveAt(index);
+			}
 		}
 
 		#endregion
@@ -150,9 +156,11 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses
 			{
 				return (T) this.InnerList[index];
 			}
+			// Set through List, so OnSetComplete brings the key and dirty tables and the item's
+			// handlers up to date.
 			set
 			{
-				this.InnerList[index] = value;
+				this.List[index] = value;
 			}
 		}
 
@@ -288,7 +296,7 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses
 			}
 			set
 			{
-				this.mHasDirtyItems = true;
+				this.mHasDirtyItems = value;
 			}
 		}
 
@@ -425,12 +433,22 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses
 
 		}
 
+		/// <summary>
+		/// The replaced item leaves the key and dirty tables and loses its handlers; the new item
+		/// gets them.
+		/// </summary>
 		protected override void OnSetComplete(int index, object oldValue, object newValue)
 		{
 			DBClass dbc = ((DBClass)newValue);
+			DBClass old = ((DBClass)oldValue);
 			base.OnSetComplete (index, oldValue, newValue);
 
-			dbc.KeyUpdated -= new branoRo.DNN.Modules.UrlMaster.DBClasses.DBClass.KeyUpdatedEventHandler(ItemKeyUpdated);
+			mKeys.Remove(old.Key);
+			mDirtyItemKeys.Remove(old.Key);
+			old.KeyUpdated -= new branoRo.DNN.Modules.UrlMaster.DBClasses.DBClass.KeyUpdatedEventHandler(ItemKeyUpdated);
+			old.ItemMarkedForDelete -= new branoRo.DNN.Modules.UrlMaster.DBClasses.DBClass.ItemMarkedForDeleteEventHandler(ItemMarkedDelete);
+			old.ItemIsDirty -= new branoRo.DNN.Modules.UrlMaster.DBClasses.DBClass.ItemIsDirtyEventHandler(ItemMarkedDirty);
+			dbc.KeyUpdated += new branoRo.DNN.Modules.UrlMaster.DBClasses.DBClass.KeyUpdatedEventHandler(ItemKeyUpdated);
 			dbc.ItemMarkedForDelete += new branoRo.DNN.Modules.UrlMaster.DBClasses.DBClass.ItemMarkedForDeleteEventHandler(ItemMarkedDelete);
 			dbc.ItemIsDirty += new branoRo.DNN.Modules.UrlMaster.DBClasses.DBClass.ItemIsDirtyEventHandler(ItemMarkedDirty);
 
@@ -596,7 +614,7 @@ namespace branoRo.DNN.Modules.UrlMaster.DBClasses
 
 				if (index != i)
 				{
-					throw new System.Exception("Inconsistency between hashtable and collection i=" + i + "; mKeys[" + dbc.Key + ") = " + this.mKeys[dbc.Key].ToString());
+					throw new System.Exception("Inconsistency between hashtable and collection i=" + i + "; mKeys[" + dbc.Key + ") = " + this.mKeys[dbc.Key]);
 				}
 			}
 		}

@@ -267,9 +267,10 @@ namespace branoRo.DNN.Modules.UrlMaster.Entities
                 this.RefreshInterval = info.GetInt32("RefreshInterval");
                 this.PageHeadText = info.GetString("PageHeadText");
                 this.IsSecure = info.GetBoolean("IsSecure");
-                // CultureCode, PermanentRedirect, DefaultLanguageTab and AliasSkins are not read
-                // here, so after deserialization they keep their defaults: null, false, null and
-                // null.
+                // AliasSkins is not read here, so after deserialization it keeps its default, null.
+                _cultureCode = info.GetString("CultureCode");
+                _permanentRedirect = info.GetBoolean("PermanentRedirect");
+                _defaultLanguageTab = (TabInfo)info.GetValue("DefaultLanguageTab", typeof(TabInfo));
                 _tabRedirects = (TabRedirectInfoCol)info.GetValue("TabRedirects", typeof(TabRedirectInfoCol));
                 _postProcessFriendlyUrls = info.GetBoolean("PostProcessFriendlyUrls");
                 _useBaseFriendlyUrls = info.GetBoolean("UseBaseFriendlyUrls");
@@ -306,6 +307,9 @@ namespace branoRo.DNN.Modules.UrlMaster.Entities
                 info.AddValue("RefreshInterval", this.RefreshInterval);
                 info.AddValue("PageHeadText", this.PageHeadText);
                 info.AddValue("IsSecure", this.IsSecure);
+                info.AddValue("CultureCode", _cultureCode);
+                info.AddValue("PermanentRedirect", _permanentRedirect);
+                info.AddValue("DefaultLanguageTab", _defaultLanguageTab);
                 // Writes the backing field rather than the property, so a collection that was
                 // never accessed is stored as null and not created just to be serialized.
                 info.AddValue("TabRedirects", _tabRedirects);

@@ -82,23 +82,32 @@ namespace branoRo.DNN.Modules.UrlMaster.Entities
 
         public int IndexOf(T item)
         {
-            return _list.IndexOf(item);
+            lock (syncRoot)
+            {
+                return _list.IndexOf(item);
+            }
         }
 
         public T this[int index]
         {
-            get { return _list[index]; }
-            set { _list[index] = value; }
+            get { lock (syncRoot) { return _list[index]; } }
+            set { lock (syncRoot) { _list[index] = value; } }
         }
 
         public bool Contains(T item)
         {
-            return _list.Contains(item);
+            lock (syncRoot)
+            {
+                return _list.Contains(item);
+            }
         }
 
         public void CopyTo(T[] array, int arrayIndex)
         {
-            _list.CopyTo(array, arrayIndex);
+            lock (syncRoot)
+            {
+                _list.CopyTo(array, arrayIndex);
+            }
         }
 
         public int Count

@@ -47,10 +47,8 @@ namespace branoRo.PropertyAgent.ModuleFriendlyUrlProvider
             {
                 // first get the value for the noDnnPagePathTab
                 string noDnnPagePathTabId = attributes["noDnnPagePathTabId"];
-                // A missing or unparseable value leaves this at 0, not -1, because TryParse writes
-                // 0 on failure; later checks differ between "> -1" and "> 0", so tab 0 behaves
-                // differently in each.
-                int.TryParse(noDnnPagePathTabId, out _noDnnPagePathTabId);
+                // A missing or unparseable value means no such tab (-1).
+                if (!int.TryParse(noDnnPagePathTabId, out _noDnnPagePathTabId)) _noDnnPagePathTabId = -1;
                 // then get the common values for all tabs
                 _urlPath = attributes["urlPath"];
                 bool.TryParse(attributes["redirectUrls"], out _redirectUrls);
@@ -259,6 +257,8 @@ namespace branoRo.PropertyAgent.ModuleFriendlyUrlProvider
                                         }
                                     }
                                 }
+                                // the part that holds the year: earlier parts are used up with it
+                                int yearPart = path.Substring(0, grpYear.Index).Split('/').Length - 1;
                                 if (foundYear)
                                 {
                                     qparms = "";
@@ -266,9 +266,9 @@ namespace branoRo.PropertyAgent.ModuleFriendlyUrlProvider
                                     // for other tabs the query string starts with "&".
                                     if (NoDnnPagePathTabId == tabId) qparms += "?tabid=" + tabId.ToString();
                                     qparms += "&articleType=ArchiveView&year=" + year;
-                                    // Year only: part 0 is used up, so parts from index 1 onward
-                                    // are passed on as extra parameters.
-                                    parmsMatched = 0;
+                                    // Year only: parts up to the year are used up, so the parts
+                                    // after it are passed on as extra parameters.
+                                    parmsMatched = yearPart;
                                 }
                                 if (foundYear && foundMonth)
                                 {
@@ -279,7 +279,7 @@ namespace branoRo.PropertyAgent.ModuleFriendlyUrlProvider
                                     if (Int32.TryParse(yearMonth, out iMonth) && iMonth > 0 && iMonth < 13)
                                     {
                                         qparms += "&month=" + yearMonth;
-                                        parmsMatched = 1;
+                                        parmsMatched = yearPart + 1;
                                     }
                                 }
                                 // foundMonth can only matter alongside foundYear, since qparms

@@ -268,7 +268,11 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
                 if (_settings.IsDirty == true)
                 {
                     string s2 = UIController.GetResourceString(LocalResourceFile, "SettingsChanged.Text", "Note: Changes in settings means that the site will be restarted when you click 'Apply Changes'");
-                    lblMessages.Text += "<div class='settingsChange'>" + s2 + "</div>";
+                    // The label keeps its text through postbacks, so the note is added once.
+                    if (!lblMessages.Text.Contains(s2))
+                    {
+                        lblMessages.Text += "<div class='settingsChange'>" + s2 + "</div>";
+                    }
                 }
 
                 // Records the tab shown on this request, so the next postback's ScreenToTab reads
@@ -954,13 +958,16 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
 
         /// <summary>
         /// Fills one row of the redirect repeater. Fixed rows are read-only links; editable rows
-        /// get alias, usage, status and culture controls. The check button is disabled first and
-        /// turned back on by the first editable row, so it stays disabled when every row is fixed
+        /// get alias, usage, status and culture controls. The check button is disabled by the header
+        /// row and turned back on by the first editable row, so it stays disabled when every row is fixed
         /// or the list is empty.
         /// </summary>
         private void TabRedirectToScreen(RepeaterItem item)
         {
-            btnCheck.Enabled = false;
+            if (item.ItemType == ListItemType.Header)
+            {
+                btnCheck.Enabled = false;
+            }
             Label lblFriendlyUrl = (Label)item.FindControl("lblFriendlyUrl");
             TextBox txtFriendlyUrl = (TextBox)item.FindControl("txtFriendlyUrl");
             DropDownList lstAction = (DropDownList)item.FindControl("lstAction");
@@ -1079,10 +1086,10 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
                         optCustomPortalAliasUsage.Items.Add(new ListItem("Only this page", "2"));
                         optCustomPortalAliasUsage.Items.Add(new ListItem("Page and Child pages", "1"));
                         int usage = (int)tabRedirect.PortalAliasUsage;
-                        // On top-level pages ChildPagesInherit has no matching option here, so it
-                        // is shown as Default to keep SelectedValue inside the list and avoid an
-                        // exception on binding.
-                        if (usage == (int)PortalAliasUsageTypes.ChildPagesInherit)
+                        // On top-level pages InheritedFromParent has no matching option here, so
+                        // it is shown as Default to keep SelectedValue inside the list and avoid
+                        // an exception on binding.
+                        if (usage == (int)PortalAliasUsageTypes.InheritedFromParent)
                         {
                             usage = (int)PortalAliasUsageTypes.Default;
                         }

@@ -11,9 +11,9 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
             string str = null;
             int portalId = 0;
             int pages = 1;
-            int.TryParse(context.Request["page"], out num);
-            int.TryParse(context.Request["pages"], out pages);
-            int.TryParse(context.Request["pageSize"], out tabsPerPage);
+            if (!int.TryParse(context.Request["page"], out num)) num = 1;
+            if (!int.TryParse(context.Request["pages"], out pages)) pages = 1;
+            if (!int.TryParse(context.Request["pageSize"], out tabsPerPage)) tabsPerPage = 10;
             str = context.Request["pager"];
             bool showAdmin = GetBoolValue("showAdmin", context.Request);
             bool showHost = GetBoolValue("showHost", context.Request);

@@ -168,7 +168,10 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
                 System.Collections.Generic.List<string> alMails = new System.Collections.Generic.List<string>();
                 alMails.Add("feedback@vendor.example");
                 string[] toArr = alMails.ToArray();
-                EmailController.SendEmail(toArr, txtEmail.Text, LocalResourceFile, txtFeedback.Text);
+                if (!EmailController.SendEmail(toArr, txtEmail.Text, LocalResourceFile, txtFeedback.Text))
+                {
+                    throw new InvalidOperationException("The feedback mail was not sent");
+                }
                 lblFeedbackResult.Text = UIController.GetResourceString(LocalResourceFile, "FeedbackOK.Text", "Thanks for your feedback");
             }
             catch (Exception exc)

@@ -585,8 +585,7 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
 
                 if (bCompressionReset)
                 {
-                    // Both branches hide the label, so the reset message set here is not shown.
-                    lblCompression.Visible = false;
+                    lblCompression.Visible = true;
                     lblCompression.Text = UIController.GetResourceString(LocalResourceFile, "CompressionOff.Text", (string)"Http Compression was disabled due to incompatiblity with the current settings");
                 }
                 else
