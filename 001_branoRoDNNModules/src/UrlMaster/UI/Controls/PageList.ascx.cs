@@ -958,9 +958,9 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
 
         /// <summary>
         /// Fills one row of the redirect repeater. Fixed rows are read-only links; editable rows
-        /// get alias, usage, status and culture controls. The check button is disabled by the header
-        /// row and turned back on by the first editable row, so it stays disabled when every row is fixed
-        /// or the list is empty.
+        /// get alias, usage, status and culture controls. The check button is disabled by the
+        /// header row and turned back on by the first editable row, so it stays disabled when
+        /// every row is fixed or the list is empty.
         /// </summary>
         private void TabRedirectToScreen(RepeaterItem item)
         {
