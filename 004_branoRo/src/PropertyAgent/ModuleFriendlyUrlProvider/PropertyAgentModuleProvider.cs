@@ -199,8 +199,7 @@ namespace branoRo.PropertyAgent.ModuleFriendlyUrlProvider
                             // then "a/b", then "a", so the most specific entry wins.
                             for (int i = urlParms.GetUpperBound(0); i >= 0; i--)
                             {
-                                int num = i + 1;
-                                string[] parms = new string[num];
+                                string[] parms = new string[i + 1];
                                 // Copies the first i+1 parts; for i=1 that is parts 0 and 1.
                                 Array.Copy(urlParms, 0, parms, 0, i + 1);
                                 key = string.Join("/", parms).ToLower();
