@@ -20,7 +20,9 @@ rm -rf "$RUN"
 mkdir -p "$RUN/site/bin" "$RUN/site/App_Data"
 cp bin/*.dll bin/WebHost.exe "$RUN/site/bin/"
 cp stubs/DotNetNuke/site/* "$RUN/site/"
-for part in 00*_*; do
+# the four parts, each with its views (DesktopModules), tables and procedures (sql)
+parts=(001_branoRoDNNModules 002_branoRoDNNModulesBlogFriendlyUrl 003_branoRoDNNModulesCatalookUrlProv branoRo)
+for part in "${parts[@]}"; do
     if [ -d "$part/DesktopModules" ]; then cp -r "$part/DesktopModules" "$RUN/site/"; fi
 done
 sed -e "s/127.0.0.1,14330/127.0.0.1,$SQL_PORT/" example/web.config > "$RUN/site/web.config"
@@ -28,7 +30,7 @@ sed -e "s/:8080'/:$WEB_PORT'/" example/Data.sql > "$RUN/Data.sql"
 
 init=(stubs/DotNetNuke/sql/Schema.sql stubs/*/sql/ModuleTables.sql)
 procedures=()
-for part in 00*_*; do
+for part in "${parts[@]}"; do
     if [ -f "$part/sql/Tables.sql" ]; then init+=("$part/sql/Tables.sql"); fi
     if [ -d "$part/sql/procedures" ]; then procedures+=("$part/sql/procedures"); fi
 done
