@@ -72,47 +72,46 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
 
             // When hideListParm is absent the List parameter is hidden by default. A value that is
             // present but not a valid bool parses to false, not true.
-            string hideListParm = attributes["hideListParm"];
-            if (String.IsNullOrEmpty(hideListParm))
+            string setting = attributes["hideListParm"];
+            if (String.IsNullOrEmpty(setting))
             {
                 _hideListParm = true;
             }
             else
             {
-                bool.TryParse(hideListParm, out _hideListParm);
+                bool.TryParse(setting, out _hideListParm);
             }
 
-            // The hideListParm variable is reused as scratch for the remaining settings. Each
-            // empty setting gets an explicit default, and each non-empty one is parsed with
+            // Each empty setting gets an explicit default, and each non-empty one is parsed with
             // TryParse, which gives 0 or false when parsing fails.
-            hideListParm = attributes["listParmToHide"];
-            if (String.IsNullOrEmpty(hideListParm))
+            setting = attributes["listParmToHide"];
+            if (String.IsNullOrEmpty(setting))
             {
                 _listParmToHide = 0;
             }
             else
             {
-                int.TryParse(hideListParm, out _listParmToHide);
+                int.TryParse(setting, out _listParmToHide);
             }
 
-            hideListParm = attributes["hideCategoryForProducts"];
-            if (String.IsNullOrEmpty(hideListParm))
+            setting = attributes["hideCategoryForProducts"];
+            if (String.IsNullOrEmpty(setting))
             {
                 _hideCategoryForProducts = false;
             }
             else
             {
-                bool.TryParse(hideListParm, out _hideCategoryForProducts);
+                bool.TryParse(setting, out _hideCategoryForProducts);
             }
 
-            hideListParm = attributes["productIdInUrl"];
-            if (String.IsNullOrEmpty(hideListParm))
+            setting = attributes["productIdInUrl"];
+            if (String.IsNullOrEmpty(setting))
             {
                 _productIdInUrl = false;
             }
             else
             {
-                bool.TryParse(hideListParm, out _productIdInUrl);
+                bool.TryParse(setting, out _productIdInUrl);
             }
         }
 
@@ -396,7 +395,7 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
 
                                 string cultureCodeWithHypen = proIdMatch.Groups["cc1"].Value + "-" + proIdMatch.Groups["cc2"].Value.ToUpper();
 
-                                string proIdUrl = "p" + theProductId.ToString() + "-" + cultureCodeWithHypen;
+                                string proIdUrl = "p" + theProductId + "-" + cultureCodeWithHypen;
 
                                 Hashtable ifyUrlIndex = UrlController.GetFriendlyUrlIndex(portalId, this, options, cOptions);
 
@@ -416,7 +415,7 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
                                         if (pindex == currIndex)
                                         {
 
-                                            forwardingParms.Add("ProductId=" + theProductId.ToString());
+                                            forwardingParms.Add("ProductId=" + theProductId);
                                         }
                                         else if (even)
                                         {
@@ -676,10 +675,10 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
                     if (int.TryParse(strId, out id))
                     {
                         //get the urlparts
-                        string prodId = null;
-                        string catId = null;
+                        string idName = null;
+                        string idValue = null;
                         string urlType = null;
-                        string isChild = null;
+                        string cultureSuffix = null;
                         string replacementString = "[not set]";
 
                         string cultureCode = queryStringCol["language"];
@@ -693,15 +692,15 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
                                 {
                                     urlType = "ac";
                                     itemMatched = "Identified as Advanced Category Url";
-                                    prodId = "CategoryID";
-                                    catId = strId;
+                                    idName = "CategoryID";
+                                    idValue = strId;
                                     if (cultureCode != null)
                                     {
-                                        isChild = "-" + cultureCode;
+                                        cultureSuffix = "-" + cultureCode;
                                     }
                                     else
                                     {
-                                        isChild = "";
+                                        cultureSuffix = "";
                                     }
                                     break;
                                 }
@@ -709,7 +708,7 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
                                 {
                                     urlType = "c";
                                     itemMatched = "Identified as Category Url";
-                                    isChild = "";
+                                    cultureSuffix = "";
 
                                     int catNbrInt = 1;
                                     // When there is no number, TryParse of null sets catNbrInt to
@@ -718,33 +717,33 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
 
                                     if (catNbrInt > 1)
                                     {
-                                        prodId = "Category" + catNumber + "ID";
+                                        idName = "Category" + catNumber + "ID";
                                     }
                                     else
                                     {
-                                        prodId = "CategoryID";
+                                        idName = "CategoryID";
                                     }
 
-                                    catId = strId;
+                                    idValue = strId;
                                     break;
                                 }
                             case "productid":
                                 urlType = "p";
                                 itemMatched = "Identified as product Url";
-                                prodId = "ProductID";
-                                catId = strId;
+                                idName = "ProductID";
+                                idValue = strId;
                                 if (cultureCode != null)
                                 {
-                                    isChild = "-" + cultureCode;
+                                    cultureSuffix = "-" + cultureCode;
                                 }
                                 else
                                 {
-                                    isChild = "";
+                                    cultureSuffix = "";
                                 }
                                 break;
                             default:
-                                prodId = match;
-                                catId = strId;
+                                idName = match;
+                                idValue = strId;
                                 break;
                         }
                         // On the no-page-path tab the target is looked up by key, such as
@@ -761,7 +760,7 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
                             //prepend the Catalook portion of the friendly Url
                             if (urlType != null)
                             {
-                                replacementString = urlType + strId + isChild;
+                                replacementString = urlType + strId + cultureSuffix;
                                 cOptions = GetCatalookOptions(portalid);
                                 ifyUrlIndex = UrlController.GetFriendlyUrlIndex(portalid, this, options, cOptions);
 
@@ -799,7 +798,7 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
                             {
                                 urlToRedirectTo = "";
                             }
-                            urlToRedirectTo = urlToRedirectTo + "/" + prodId + "/" + catId;
+                            urlToRedirectTo = urlToRedirectTo + "/" + idName + "/" + idValue;
                             if (matchLevel != null)
                             {
                                 urlToRedirectTo = urlToRedirectTo + "/Level/" + matchLevel;

@@ -112,9 +112,9 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
         /// </summary>
         internal static string BuildFullyQualifiedFriendlyUrl(string httpAlias, int tabId, string[] urlParms, CatalookModuleProvider provider, string cultureCode)
         {
-            PortalAliasInfo pallAliaInfo = PortalAliasController.GetPortalAliasInfo(httpAlias);
+            PortalAliasInfo portalAliasInfo = PortalAliasController.GetPortalAliasInfo(httpAlias);
 
-            PortalSettings ps = new PortalSettings(tabId, pallAliaInfo);
+            PortalSettings ps = new PortalSettings(tabId, portalAliasInfo);
 
             string url = Globals.NavigateURL(tabId, false, ps, "", cultureCode, urlParms);
 
@@ -123,9 +123,9 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
 
         internal static string BuildFullyQualifiedFriendlyUrl(string httpAlias, int tabId, string friendlyUrl, CatalookModuleProvider provider)
         {
-            PortalAliasInfo pallAliaInfo = PortalAliasController.GetPortalAliasInfo(httpAlias);
+            PortalAliasInfo portalAliasInfo = PortalAliasController.GetPortalAliasInfo(httpAlias);
 
-            PortalSettings ps = new PortalSettings(tabId, pallAliaInfo);
+            PortalSettings ps = new PortalSettings(tabId, portalAliasInfo);
 
             // The leading slash is removed so the fragment is not passed to NavigateURL as an
             // empty leading path segment.
@@ -148,9 +148,9 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
             string cleanedName = friendlyUrl.urlFragment;
             if (clOptions.ProductIdInUrl && friendlyUrl.itemType.ToLower() == "product")
             {
-                string tmp = friendlyUrl.cultureCode;
-                if (tmp != null) tmp = tmp.Replace("-", "");
-                cleanedName = cleanedName + " " + tmp + friendlyUrl.itemId.ToString();
+                string cultureCode = friendlyUrl.cultureCode;
+                if (cultureCode != null) cultureCode = cultureCode.Replace("-", "");
+                cleanedName = cleanedName + " " + cultureCode + friendlyUrl.itemId.ToString();
             }
             cleanedName = provider.CleanNameForUrl(cleanedName, options);
             switch (friendlyUrl.itemType.ToLower())
@@ -547,16 +547,16 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
         private static void StoreIndexes(Hashtable friendlyUrlIndex, string friendlyUrlCacheKey, Hashtable queryStringIndex, string queryStringCacheKey)
         {
             // Both tables are stored with the same 24-hour expiry.
-            TimeSpan douzeHeur = new TimeSpan(24, 0, 0);
-            DataCache.SetCache(friendlyUrlCacheKey, friendlyUrlIndex, douzeHeur);
-            DataCache.SetCache(queryStringCacheKey, queryStringIndex, douzeHeur);
+            TimeSpan cacheTimeout = new TimeSpan(24, 0, 0);
+            DataCache.SetCache(friendlyUrlCacheKey, friendlyUrlIndex, cacheTimeout);
+            DataCache.SetCache(queryStringCacheKey, queryStringIndex, cacheTimeout);
         }
 
         private static void StoreTabCategoryIndexes(TabCategoryTable tabCategoryIndex, string tcCacheKey, CategoryTabTable categoryTabIndex, string ctCacheKey)
         {
-            TimeSpan douzeHeur = new TimeSpan(24, 0, 0);
-            DataCache.SetCache(tcCacheKey, tabCategoryIndex, douzeHeur);
-            DataCache.SetCache(ctCacheKey, categoryTabIndex, douzeHeur);
+            TimeSpan cacheTimeout = new TimeSpan(24, 0, 0);
+            DataCache.SetCache(tcCacheKey, tabCategoryIndex, cacheTimeout);
+            DataCache.SetCache(ctCacheKey, categoryTabIndex, cacheTimeout);
         }
 
         private static string GetFriendlyUrlIndexKeyForPortal(int portalId)
@@ -571,16 +571,12 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider
 
         private static string GetCategoryTabCacheKeyForPortal(int portalId)
         {
-            return string.Format(TabCatIndexKey, portalId);
+            return string.Format(CatTabIndexKey, portalId);
         }
 
-        /// <summary>
-        /// The tab-category helper uses the category-tab template and the other helper uses the
-        /// reverse. Each table is still kept under its own distinct key.
-        /// </summary>
         private static string GetTabCategoryCacheKeyForPortal(int portalId)
         {
-            return string.Format(CatTabIndexKey, portalId);
+            return string.Format(TabCatIndexKey, portalId);
         }
 
         /// <summary>

@@ -134,16 +134,15 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider.Entities
         {
             if (rawValue != null)
             {
-                Enum retType = defaultValue;
+                Enum retValue = defaultValue;
                 try
                 {
-                    object retobj = Enum.Parse(enumType, rawValue);
-                    retType = (Enum)Convert.ChangeType(retobj, enumType);
+                    retValue = (Enum)Enum.Parse(enumType, rawValue);
                 }
                 catch (Exception)
                 { }
 
-                return retType;
+                return retValue;
             }
 
             return defaultValue;

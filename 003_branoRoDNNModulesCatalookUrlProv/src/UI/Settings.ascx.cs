@@ -71,8 +71,7 @@ namespace branoRo.DNN.Modules.CatalookUrlProvider.UI
                ScriptController.InjectjQueryLibary(this.Page, true, true);
                ScriptController.InjectJsLibrary(this.Page, "cup", this.ControlPath + "/js/cup.js", true, ScriptController.ScriptInjectOrder.e_Default);
                ScriptController.InjectCssReference(this.Page, "cup_css", this.ControlPath + "/cup.css", true, ScriptController.CssInjectOrder.f_Last);
-                string _csc = ControlPath + "/ui-tabs.css";
-               ScriptController.InjectjQueryTabsCss(this.Page, _csc,null);
+               ScriptController.InjectjQueryTabsCss(this.Page, ControlPath + "/ui-tabs.css", null);
                  
             }
             catch (Exception exc)//Page Load
