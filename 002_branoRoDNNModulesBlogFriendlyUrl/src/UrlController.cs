@@ -164,12 +164,12 @@ namespace branoRo.DNN.Modules.BlogFriendlyUrlProvider {
                     if (provider.Options.PunctuationReplacement != "") {
                         FriendlyUrlOptions options = provider.Options.Clone();
                         options.PunctuationReplacement = "";
-                        string lowerUrlFix = MakeBlogEntryFriendlyUrl(entry.Title, entry.AddedDate, provider, options).ToLower();
+                        string lowerUrlNoReplacement = MakeBlogEntryFriendlyUrl(entry.Title, entry.AddedDate, provider, options).ToLower();
                         // Only adds the alternate form when it really differs, avoiding a
                         // redundant entry.
-                        if (lowerUrlFix != lowerUrl) {
-                            if (!queryStringIndex.ContainsKey(lowerUrlFix))
-                                queryStringIndex.Add(lowerUrlFix, value);
+                        if (lowerUrlNoReplacement != lowerUrl) {
+                            if (!queryStringIndex.ContainsKey(lowerUrlNoReplacement))
+                                queryStringIndex.Add(lowerUrlNoReplacement, value);
                         }
                     }
                 }
@@ -197,11 +197,11 @@ namespace branoRo.DNN.Modules.BlogFriendlyUrlProvider {
                     if (provider.Options.PunctuationReplacement != "") {
                         FriendlyUrlOptions options = provider.Options.Clone();
                         options.PunctuationReplacement = "";
-                        string lowerUrlGood = MakeBlogFriendlyUrl(blog, provider, options).ToLower();
+                        string lowerUrlNoReplacement = MakeBlogFriendlyUrl(blog, provider, options).ToLower();
 
-                        if (lowerUrlGood != lowerUrl) {
-                            if (!queryStringIndex.ContainsKey(lowerUrlGood))
-                                queryStringIndex.Add(lowerUrlGood, value);
+                        if (lowerUrlNoReplacement != lowerUrl) {
+                            if (!queryStringIndex.ContainsKey(lowerUrlNoReplacement))
+                                queryStringIndex.Add(lowerUrlNoReplacement, value);
                         }
                     }
                 }
@@ -275,8 +275,8 @@ namespace branoRo.DNN.Modules.BlogFriendlyUrlProvider {
             return MakeBlogEntryFriendlyUrl(title, date, provider, provider.Options);
         }
         internal static string MakeBlogFriendlyUrl(BlogInfo blog, BlogModuleProvider provider, FriendlyUrlOptions options) {
-            bool tmp;
-            return MakeBlogFriendlyUrl(blog, provider, options, out tmp);
+            bool isFriendly;
+            return MakeBlogFriendlyUrl(blog, provider, options, out isFriendly);
         }
         /// <summary>
         /// isFriendly is false whenever the link falls back to the numeric BlogId form.
@@ -357,8 +357,8 @@ namespace branoRo.DNN.Modules.BlogFriendlyUrlProvider {
         internal static string FriendlyUrl(int tabId, int portalId, string httpAlias, string controlKey, params string[] additionalParameters) {
             String url = null;
 
-            PortalAliasController PortalAliasController = new PortalAliasController();
-            PortalAliasInfo portalAlias = PortalAliasController.GetPortalAlias(httpAlias, portalId);
+            PortalAliasController portalAliasController = new PortalAliasController();
+            PortalAliasInfo portalAlias = portalAliasController.GetPortalAlias(httpAlias, portalId);
 
             url = FriendlyUrl(tabId, portalId, portalAlias, controlKey, additionalParameters);
 

@@ -249,16 +249,16 @@ namespace branoRo.DNN.Modules.BlogFriendlyUrlProvider.UI
 					blogProvider.StartingEntryId = 0;
 
 				//Store No Page Path Tab ID
-				string StartingPagePathTabId = ddlNoDnnPagePathTab.SelectedValue;
-				int StartingTabId;
+				string PagePathTabId = ddlNoDnnPagePathTab.SelectedValue;
+				int noPagePathTabId;
 				// Every list value is a number, so a failed parse only happens when nothing is
 				// selected; the stored id then stays as it was.
-				if (Int32.TryParse(StartingPagePathTabId, out StartingTabId))
+				if (Int32.TryParse(PagePathTabId, out noPagePathTabId))
 				{
 					// Maps the "-1" list entry back to the provider's stored 0, the same value
 					// LoadSettings reads as no page. For example, "-1" saves 0 and "57" saves 57.
-					if (StartingTabId > 0)
-						blogProvider.NoDnnPagePathTabId = StartingTabId;
+					if (noPagePathTabId > 0)
+						blogProvider.NoDnnPagePathTabId = noPagePathTabId;
 					else
 						blogProvider.NoDnnPagePathTabId = 0; //for -1
 				}
