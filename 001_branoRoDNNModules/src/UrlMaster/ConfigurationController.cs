@@ -91,10 +91,8 @@ namespace branoRo.DNN.Modules.UrlMaster
 						// _isUrlRewriter is only reset when a system.web group with an httpModules
 						// section exists; otherwise it keeps its earlier value.
 						_isUrlRewriter = false;
-						System.Web.Configuration.HttpModuleAction httpModuleAction;
-						foreach (System.Web.Configuration.HttpModuleAction tempLoopVar_httpModuleAction in systemSectionHttpModulesHttpModules.Modules)
+						foreach (System.Web.Configuration.HttpModuleAction httpModuleAction in systemSectionHttpModulesHttpModules.Modules)
 						{
-							httpModuleAction = tempLoopVar_httpModuleAction;
 							// A match needs both the name UrlRewrite and the exact Url Master
 							// rewriter type.
 							if (httpModuleAction.Name == "UrlRewrite" && httpModuleAction.Type == UrlMasterRewriterType)
@@ -238,7 +236,7 @@ namespace branoRo.DNN.Modules.UrlMaster
 				// Any page extension usage other than AlwaysUse on the settings being saved needs
 				// managed handling of all requests; otherwise every stored settings set is
 				// checked.
-				if ((int)settings.PageExtensionUsageValue != (int)PageExtensionUsageTypes.AlwaysUse)
+				if (settings.PageExtensionUsageValue != PageExtensionUsageTypes.AlwaysUse)
 				{
 					wildcard = true;
 				}
@@ -324,10 +322,10 @@ namespace branoRo.DNN.Modules.UrlMaster
 					XmlAttribute attr = modulesIIS7Node.Attributes["runAllManagedModulesForAllRequests"];
 					if ((attr is not null))
 					{
-						bool rammfar = false;
-						if (bool.TryParse(attr.Value, out rammfar))
+						bool runAllManagedModules = false;
+						if (bool.TryParse(attr.Value, out runAllManagedModules))
 						{
-							if (rammfar)
+							if (runAllManagedModules)
 							{
 								//  runAllManagedModulesForAllRequests was previously set to True, so don't reset it
 								_removeAttribute = false;
@@ -571,10 +569,8 @@ namespace branoRo.DNN.Modules.UrlMaster
 				if (settings.SettingsOwner == "Base")
 				{
 					//  Save base settings
-					string att;
-					foreach (string tempLoopVar_att in settings.ChangedValues)
+					foreach (string att in settings.ChangedValues)
 					{
-						att = tempLoopVar_att;
 						SaveAttribute(att, settings, urlMasterProvider, configFile, -1);
 					}
 				}
@@ -605,19 +601,15 @@ namespace branoRo.DNN.Modules.UrlMaster
 							//  write portal settings
 							if (settings.PortalValues is not null)
 							{
-								string att;
-								foreach (string tempLoopVar_att in settings.PortalValues)
+								foreach (string att in settings.PortalValues)
 								{
-									att = tempLoopVar_att;
 									SaveAttribute(att, settings, portalNode, configFile, tabModuleId);
 								}
 							}
 							if (settings.ChangedValues is not null)
 							{
-								string att;
-								foreach (string tempLoopVar_att in settings.ChangedValues)
+								foreach (string att in settings.ChangedValues)
 								{
-									att = tempLoopVar_att;
 									// Each changed value is also added to PortalValues, so later
 									// saves for this portal keep writing it; this needs
 									// PortalValues to be non-null whenever ChangedValues is not.
@@ -680,7 +672,7 @@ namespace branoRo.DNN.Modules.UrlMaster
 				case "pageExtension":
 					// A page extension is kept only for AlwaysUse or PageOnly usage; any other usage
 					// drops the attribute.
-					if (((int)settings.PageExtensionUsageValue == (int)PageExtensionUsageTypes.AlwaysUse) || settings.PageExtensionUsageValue == PageExtensionUsageTypes.PageOnly)
+					if ((settings.PageExtensionUsageValue == PageExtensionUsageTypes.AlwaysUse) || settings.PageExtensionUsageValue == PageExtensionUsageTypes.PageOnly)
 					{
 						SetAttribute(name, settings.PageExtension, node, configFile);
 					}
@@ -706,7 +698,7 @@ namespace branoRo.DNN.Modules.UrlMaster
 					SetAttribute(name, settings.ParameterHandlingValue.ToString(), node, configFile);
 					break;
 				case "forwardExternalUrls":
-					if ((int)settings.ForwardExternalUrlsValue != (int)DNNPageForwardTypes.NoForward)
+					if (settings.ForwardExternalUrlsValue != DNNPageForwardTypes.NoForward)
 					{
 						SetAttribute(name, settings.ForwardExternalUrlsValue.ToString(), node, configFile);
 					}
@@ -1101,7 +1093,7 @@ namespace branoRo.DNN.Modules.UrlMaster
 				List<FriendlyUrlSettings> settingsList = providerSettings.FriendlyUrlSettingsList();
 				foreach (FriendlyUrlSettings settings in settingsList)
 				{
-					if ((int)settings.PageExtensionUsageValue != (int)PageExtensionUsageTypes.AlwaysUse)
+					if (settings.PageExtensionUsageValue != PageExtensionUsageTypes.AlwaysUse)
 					{
 						wildcard = true;
 						break;
