@@ -3663,20 +3663,20 @@ namespace branoRo.DNN.Modules.UrlMaster {
         {
             string key = string.Format("moduleFriendlyProviders:{0}", portalId);
 
-            ModuleFriendlyUrlProviderCol u = null;
+            ModuleFriendlyUrlProviderCol providers = null;
             if (!ignoreSession)
             {
-                u = (ModuleFriendlyUrlProviderCol)session[key];
+                providers = (ModuleFriendlyUrlProviderCol)session[key];
             }
-            if (u == null)
+            if (providers == null)
             {
-                u = ConfigurationController.GetModuleProviders(portalId);
+                providers = ConfigurationController.GetModuleProviders(portalId);
                 if (!ignoreSession)
                 {
-                    session[key] = u;
+                    session[key] = providers;
                 }
             }
-            return u;
+            return providers;
         }
         #endregion
 

@@ -267,11 +267,11 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
 
                 if (_settings.IsDirty == true)
                 {
-                    string s2 = UIController.GetResourceString(LocalResourceFile, "SettingsChanged.Text", "Note: Changes in settings means that the site will be restarted when you click 'Apply Changes'");
+                    string settingsChangedNote = UIController.GetResourceString(LocalResourceFile, "SettingsChanged.Text", "Note: Changes in settings means that the site will be restarted when you click 'Apply Changes'");
                     // The label keeps its text through postbacks, so the note is added once.
-                    if (!lblMessages.Text.Contains(s2))
+                    if (!lblMessages.Text.Contains(settingsChangedNote))
                     {
-                        lblMessages.Text += "<div class='settingsChange'>" + s2 + "</div>";
+                        lblMessages.Text += "<div class='settingsChange'>" + settingsChangedNote + "</div>";
                     }
                 }
 

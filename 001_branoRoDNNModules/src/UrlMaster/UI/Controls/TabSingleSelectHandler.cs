@@ -6,15 +6,15 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
     {
         public void ProcessRequest(System.Web.HttpContext context)
         {
-            int num = 1;
+            int page = 1;
             int tabsPerPage = 10;
-            string str = null;
+            string pager = null;
             int portalId = 0;
             int pages = 1;
-            if (!int.TryParse(context.Request["page"], out num)) num = 1;
+            if (!int.TryParse(context.Request["page"], out page)) page = 1;
             if (!int.TryParse(context.Request["pages"], out pages)) pages = 1;
             if (!int.TryParse(context.Request["pageSize"], out tabsPerPage)) tabsPerPage = 10;
-            str = context.Request["pager"];
+            pager = context.Request["pager"];
             bool showAdmin = GetBoolValue("showAdmin", context.Request);
             bool showHost = GetBoolValue("showHost", context.Request);
             bool showDeleted = GetBoolValue("showDeleted", context.Request);
@@ -22,39 +22,39 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
             int.TryParse(context.Request["portalid"], out portalId);
             string searchString = context.Request["search"];
             int pageNum = 0;
-            if (str != null)
+            if (pager != null)
             {
-                if (!(str == "first"))
+                if (!(pager == "first"))
                 {
-                    if (str == "prev")
+                    if (pager == "prev")
                     {
-                        if (num > 1)
+                        if (page > 1)
                         {
-                            pageNum = num - 1;
+                            pageNum = page - 1;
                         }
                         else
                         {
-                            pageNum = num;
+                            pageNum = page;
                         }
                     }
-                    else if (str == "next")
+                    else if (pager == "next")
                     {
-                        if (num < pages)
+                        if (page < pages)
                         {
-                            pageNum = num + 1;
+                            pageNum = page + 1;
                         }
                         else
                         {
-                            pageNum = num;
+                            pageNum = page;
                         }
                     }
-                    else if (str == "last")
+                    else if (pager == "last")
                     {
                         pageNum = pages;
                     }
-                    else if (str == "search")
+                    else if (pager == "search")
                     {
-                        pageNum = num;
+                        pageNum = page;
                     }
                 }
                 else
@@ -75,20 +75,18 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
             }
             System.Text.StringBuilder output = new System.Text.StringBuilder();
             serializer.Serialize(tabsCollection, output);
-            string str3 = output.ToString();
-            string str4 = string.Format("{{ \"page\" : {0}, \"tabs\" : {1}, \"numPages\" : {2} }}", pageNum, str3, numPages);
-            context.Response.Write(str4);
+            context.Response.Write(string.Format("{{ \"page\" : {0}, \"tabs\" : {1}, \"numPages\" : {2} }}", pageNum, output.ToString(), numPages));
         }
 
         private static bool GetBoolValue(string name, System.Web.HttpRequest request)
         {
-            string str = request[name];
-            if (str == null)
+            string value = request[name];
+            if (value == null)
             {
                 return false;
             }
             bool result = false;
-            if (bool.TryParse(str, out result))
+            if (bool.TryParse(value, out result))
             {
                 return result;
             }
@@ -99,8 +97,8 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
         {
             System.Collections.Generic.List<TabData> list = new System.Collections.Generic.List<TabData>();
             numPages = 1;
-            bool flag;
-            System.Collections.Generic.List<TabBasicInfo> tabs = TabSingleSelectController.GetTabs(portalId, searchString, showAdmin, showHost, showDeleted, showExpired, pageNum, tabsPerPage, out numPages, -1, out flag);
+            bool selTabIdFound;
+            System.Collections.Generic.List<TabBasicInfo> tabs = TabSingleSelectController.GetTabs(portalId, searchString, showAdmin, showHost, showDeleted, showExpired, pageNum, tabsPerPage, out numPages, -1, out selTabIdFound);
             if (tabs != null)
             {
                 foreach (TabBasicInfo info in tabs)
@@ -119,7 +117,7 @@ namespace branoRo.DNN.Modules.UrlMaster.UI.Controls
                 return list;
             }
             numPages = 0;
-            flag = false;
+            selTabIdFound = false;
             return list;
         }
 
