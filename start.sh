@@ -21,7 +21,7 @@ mkdir -p "$RUN/site/bin" "$RUN/site/App_Data"
 cp bin/*.dll bin/WebHost.exe "$RUN/site/bin/"
 cp stubs/DotNetNuke/site/* "$RUN/site/"
 # the four parts, each with its views (DesktopModules), tables and procedures (sql)
-parts=(001_branoRoDNNModules branoRo.DNN.Modules.BlogFriendlyUrlProvider branoRo.DNN.Modules.CatalookUrlProvider branoRo)
+parts=(branoRo.DNN.Modules branoRo.DNN.Modules.BlogFriendlyUrlProvider branoRo.DNN.Modules.CatalookUrlProvider branoRo)
 for part in "${parts[@]}"; do
     if [ -d "$part/DesktopModules" ]; then cp -r "$part/DesktopModules" "$RUN/site/"; fi
 done

@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The module providers (002-004) as UrlMaster runs them for the example site's Blog, Store
+    /// The module providers (Blog, Catalook, Property Agent) as UrlMaster runs them for the example site's Blog, Store
     /// and Properties pages, and their settings controls in the provider settings screen.
     /// </summary>
     [Collection("site")]
