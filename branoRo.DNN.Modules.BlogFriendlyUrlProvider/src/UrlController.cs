@@ -89,13 +89,11 @@ namespace branoRo.DNN.Modules.BlogFriendlyUrlProvider {
             string queryStringCacheKey = GetQueryStringIndexCacheKeyForTab(tabId);
             string friendlyUrlCacheKey = GetFriendlyUrlIndexKeyForTab(tabId);
 
-            // The out arguments are passed in swapped order, and StoreIndexes below swaps them
-            // back, so each lookup lands under its own key.
             BuildBlogUrlIndexes(tabId, portalId, locale, startingEntryId, provider,
-                out queryStringIndex, out friendlyUrlIndex, out isBlog6);
+                out friendlyUrlIndex, out queryStringIndex, out isBlog6);
 
-            StoreIndexes(queryStringIndex, friendlyUrlCacheKey,
-                friendlyUrlIndex, queryStringCacheKey, isBlog6);
+            StoreIndexes(friendlyUrlIndex, friendlyUrlCacheKey,
+                queryStringIndex, queryStringCacheKey, isBlog6);
         }
 
         private static string GetFriendlyUrlIndexKeyForTab(int tabId) {
